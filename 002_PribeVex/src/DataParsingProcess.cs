@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+
+namespace PribeVex
+{
+	/// <summary>
+	/// Runs one package update on a BackgroundWorker; the outcome is read through GetResCode after
+	/// the work finishes.
+	/// </summary>
+	class DataParsingProcess : BackgroundWorker
+	{
+		private String updateFilePath;
+		public ParsingInfoMgr ParsingInfoManager = null;
+
+		private VarInfoINIUpdater cVarInfoINIUpdater = null;
+		private Define.E_RESULT_CODE eResCode;
+		private DataParsingWorkBase workingClass = null;
+
+		public Define.E_RESULT_CODE GetResCode()
+		{
+			return eResCode;
+		}
+
+		public DataParsingProcess(String FilePath)
+		{
+			DoWork += new DoWorkEventHandler(parsingProcess_DoWork);
+			// FilePath is relative to the app data folder; the same full path feeds the parser and
+			// the INI updater.
+			updateFilePath = Path.Combine(Util.GetAppDataPath(), FilePath);
+			ParsingInfoManager = new ParsingInfoMgr(updateFilePath);
+
+			cVarInfoINIUpdater = new VarInfoINIUpdater(updateFilePath);
+		}
+
+		#region DataParsForDoWork
+		private void parsingProcess_DoWork(object sender, DoWorkEventArgs e)
+		{
+			// A parse failure from the ParsingInfoMgr constructor ends the run here, before any
+			// file is touched and without the concluding cleanup.
+			eResCode = ParsingInfoManager.eResultCode;
+			if (eResCode != Define.E_RESULT_CODE.NORMAL)
+			{
+				return;
+			}
+
+			switch (ParsingInfoManager.parsingType)
+			{
+				case Define.ParsingType.PTE_APP:
+					workingClass = new DataParsingWorkForApp(ParsingInfoManager);
+					break;
+				case Define.ParsingType.PTE_MOD:
+					workingClass = new DataParsingWorkForMod(ParsingInfoManager);
+					break;
+				default:
+					{
+						eResCode = Define.E_RESULT_CODE.E_RC_P_ERROR_PATH_INFO_UNDEFINED_PARSING_TYPE;
+						parsingProcess_Concluding();
+						return;
+					}
+			}
+
+			// After a reboot only the leftover dummies are removed; backup and patch already ran
+			// in the earlier session.
+			if (InfoData.Instance.Rebooted == true)
+			{
+				eResCode = workingClass.DeleteDummys();
+			}
+			else
+			{
+				//TargetPath 가 Busy 일때 Skip 시킬수 있도록 팝업 띄우기
+				frmItemMustBeClose viewer = new frmItemMustBeClose(ParsingInfoManager);
+				// Modal dialog blocks this worker thread until the user frees busy targets or
+				// cancels.
+				viewer.ShowDialog();
+
+				if (viewer.IsReadyToWork() == true)
+				{
+					eResCode = workingClass.Make_BackUp();
+					// A failed backup returns before patching, so Do_Patch never runs without a
+					// backup.
+					if (eResCode != Define.E_RESULT_CODE.NORMAL)
+					{
+						parsingProcess_Concluding();
+						return;
+					}
+
+					eResCode = workingClass.Do_Patch();
+				}
+				else
+				{
+					eResCode = Define.E_RESULT_CODE.E_RC_P_ERROR_USER_CANCEL;
+				}
+
+				// Dispose is reached on both the ready and cancel paths but is skipped if anything
+				// above throws.
+				viewer.Dispose();
+			}
+			parsingProcess_Concluding();
+		}
+
+		/// <summary>
+		/// Maps the result code to follow-up work; Rollback and RevertDummyData may replace
+		/// eResCode, so callers see the final outcome.
+		/// </summary>
+		private void parsingProcess_Concluding()
+		{
+
+			Util.AgentLogPrint(String.Format("parsingProcess_Concluding"));
+
+			switch (eResCode)
+			{
+				case Define.E_RESULT_CODE.NORMAL:
+					{
+						parsingProcess_RemoveTmp();
+						if (InfoData.Instance.Rebooted == true)
+						{
+							// The package file is removed only after the post-reboot pass, because
+							// the pre-reboot run still needs it afterwards.
+							Util.UpdateFileRemove(updateFilePath);
+						}
+
+						parsingProcess_RegistOCX();
+						break;
+					}
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_MAKE_BACKUP:
+					{
+						parsingProcess_RemoveTmp();
+						break;
+					}
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_PATCH_DIR_OR_FILE_MISSING:
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_PATCH_TO_ORIGINAL:
+					{
+						eResCode = workingClass.Rollback();
+						parsingProcess_RemoveTmp();
+						break;
+					}
+
+				// This code means the patch left files to finish after a reboot; version info is
+				// written now, and if that fails the dummies are reverted so the next boot does
+				// not finish a half-recorded update.
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_REBOOTING_NOW:
+					{
+						// 재부팅 버전정보 갱신...
+						Define.E_RESULT_CODE errIniRes = cVarInfoINIUpdater.ApplyVarInfoUpdateDatas();
+						if (errIniRes != Define.E_RESULT_CODE.NORMAL)
+						{
+							//dummy 파일 되돌리기
+							eResCode = errIniRes;
+							// Overwrites the INI error with the revert result.
+							eResCode = workingClass.RevertDummyData();
+						}
+						break;
+					}
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_PATH_INFO_UNDEFINED_PARSING_TYPE:
+					{
+						break;
+					}
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_BACKUP_TO_ORIGINAL_W_PATCH_DIR_OR_FILE_MISSING:
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_BACKUP_TO_ORIGINAL_W_COPY_PATCH_TO_ORIGINAL:
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_BACKUP_DIR_MISSING_W_PATCH_DIR_OR_FILE_MISSING:
+				case Define.E_RESULT_CODE.E_RC_P_ERROR_BACKUP_DIR_MISSING_W_COPY_PATCH_TO_ORIGINAL:
+					{
+						Util.AgentLogPrint(String.Format("{0}", eResCode.ToString()));
+						break;
+					}
+				default:
+					{
+						Util.AgentLogPrint(String.Format("{0}", eResCode.ToString()));
+						break;
+					}
+			}
+		}
+
+		/// <summary>
+		/// TmpFilePath 폴더를 삭제함.
+		/// </summary>
+		private void parsingProcess_RemoveTmp()
+		{
+			Util.AgentLogPrint(String.Format("parsingProcess_RemoveTmp"));
+
+			string TempWorkSysPath = Path.Combine(Util.GetAppDataPath(), "tmpSYSDirectory");
+			Util.DirectoryDelete(TempWorkSysPath);
+			TempWorkSysPath.Remove(0);
+
+			string TempWorkDocPath = Path.Combine(Util.GetAppDataPath(), "tmpDOCDirectory");
+			Util.DirectoryDelete(TempWorkDocPath);
+			TempWorkDocPath.Remove(0);
+
+			string TempWorkHomePath = Path.Combine(Util.GetAppDataPath(), "tmpHOMEDirectory");
+			Util.DirectoryDelete(TempWorkHomePath);
+			TempWorkHomePath.Remove(0);
+
+			string TempWorkEtcPath = Path.Combine(Util.GetAppDataPath(), "tmpETCDirectory");
+			Util.DirectoryDelete(TempWorkEtcPath);
+			TempWorkEtcPath.Remove(0);
+		}
+
+
+		/// <summary>
+		/// 파싱 프로시저가 정상적으로 완료되었을때 OCX 를 재등록한다.
+		/// </summary>
+		private bool parsingProcess_RegistOCX()
+		{
+			bool bResult = true;
+			try
+			{
+				List<String> OCXList = new List<String>();
+				PatchInfo patchinfo = ParsingInfoManager.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME);
+				Util.GetModuleList(patchinfo.PatchDataPath, ref OCXList, false);
+
+				foreach (String strOCX in OCXList)
+				{
+					Util.UpdateRegsvr32(Path.Combine(patchinfo.TargetPath, strOCX));
+				}
+			}
+			catch (Exception e)
+			{
+				Util.AgentLogPrint(e.ToString());
+				bResult = false;
+			}
+
+			return bResult;
+		}
+		#endregion
+	}
+}
