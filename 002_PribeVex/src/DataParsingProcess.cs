@@ -41,7 +41,7 @@ namespace PribeVex
 			// A parse failure from the ParsingInfoMgr constructor ends the run here, before any
 			// file is touched and without the concluding cleanup.
 			eResCode = ParsingInfoManager.eResultCode;
-			if (eResCode != Define.E_RESULT_CODE.NORMAL)
+			if (eResCode != Define.E_RESULT_CODE.E_RC_SUCCESS)
 			{
 				return;
 			}
@@ -81,7 +81,7 @@ namespace PribeVex
 					eResCode = workingClass.Make_BackUp();
 					// A failed backup returns before patching, so Do_Patch never runs without a
 					// backup.
-					if (eResCode != Define.E_RESULT_CODE.NORMAL)
+					if (eResCode != Define.E_RESULT_CODE.E_RC_SUCCESS)
 					{
 						parsingProcess_Concluding();
 						return;
@@ -112,7 +112,7 @@ namespace PribeVex
 
 			switch (eResCode)
 			{
-				case Define.E_RESULT_CODE.NORMAL:
+				case Define.E_RESULT_CODE.E_RC_SUCCESS:
 					{
 						parsingProcess_RemoveTmp();
 						if (InfoData.Instance.Rebooted == true)
@@ -145,7 +145,7 @@ namespace PribeVex
 					{
 						// 재부팅 버전정보 갱신...
 						Define.E_RESULT_CODE errIniRes = cVarInfoINIUpdater.ApplyVarInfoUpdateDatas();
-						if (errIniRes != Define.E_RESULT_CODE.NORMAL)
+						if (errIniRes != Define.E_RESULT_CODE.E_RC_SUCCESS)
 						{
 							//dummy 파일 되돌리기
 							eResCode = errIniRes;

@@ -135,6 +135,14 @@ namespace PribeVex
             SYSTEM, DOCUMENTS, HOME, ETC, UNDEFINED
         }
 
+        public static class ORDER_TYPE
+        {
+            /// <summary>
+            /// 전체 백업 대신 패치되는 파일만 백업하는 폴더 (System 폴더)
+            /// </summary>
+            public const ORDER_DIRECTORY_TYPE MC_ORDER_TYPE_CHECK_FILE = ORDER_DIRECTORY_TYPE.SYSTEM;
+        }
+
         public enum ParsingType
         {
             PTE_NONE = -1,

@@ -502,14 +502,14 @@ namespace PribeVex
                 else
                 {
                     Util.AgentLogPrint("End : parsingProcess_Completed");
-                    // StopStep closes the form before the booter below is started, and keeps or
-                    // removes the update file according to the result code.
+                    // StopStep closes the form before the patched program below is started, and keeps
+                    // or removes the update file according to the result code.
                     StopStep(5000, parsingProcess.GetResCode());
                     Define.ParsingType type = parsingProcess.ParsingInfoManager.parsingType;
 
-                    // The booter is launched only for BOOTER patches whose last selected file type
-                    // is not "01", and only if its executable exists in the HOME target directory.
-                    if (Define.ParsingType.BOOTER == type && false == InfoData.Instance.LastSelectedFileType.Equals("01"))
+                    // The patched program (EXE_NAME) is started only for APP patches whose last
+                    // selected file type is not "01", and only if it exists in the HOME target directory.
+                    if (Define.ParsingType.PTE_APP == type && false == InfoData.Instance.LastSelectedFileType.Equals("01"))
                     {
                         String strBoosterPath = System.IO.Path.Combine(
                             parsingProcess.ParsingInfoManager.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME).TargetPath,

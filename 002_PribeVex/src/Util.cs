@@ -127,7 +127,7 @@ namespace PribeVex
                     name = name.Substring(0, name.LastIndexOf(".exe"));
                 }
 
-                Process[] pArray = Process.GetProcessesByName(name);
+                Process[] pArray = GetProcessesByName(name);
                 Process curP = Process.GetCurrentProcess();
 
                 foreach (Process p in pArray)
@@ -148,6 +148,30 @@ namespace PribeVex
                 AgentLogPrint(String.Format("isProcess occurred error [ArgumentNullException] : {0}", e.Message.ToString()));
             }
             return false;
+        }
+
+        /// <summary>
+        /// Mono 에서는 관리 프로그램의 프로세스 이름이 런타임(mono) 이름이므로, mono 프로세스는 명령줄의 .exe 이름으로도 찾는다.
+        /// </summary>
+        static public Process[] GetProcessesByName(String name)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return Process.GetProcessesByName(name);
+            }
+
+            return Process.GetProcessesByName(name).Concat(Process.GetProcesses().Where(p =>
+            {
+                try
+                {
+                    String exe = File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0').Skip(1).FirstOrDefault(a => a.EndsWith(".exe"));
+                    return p.ProcessName.StartsWith("mono") && exe != null && String.Compare(Path.GetFileNameWithoutExtension(exe), name, true) == 0;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            })).ToArray();
         }
 
         static public bool isProcessByPID(String PID)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics; // 프로세스 실행하기 위해 필요함
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace ElreTia
@@ -64,6 +65,22 @@ namespace ElreTia
                 if (name.Contains(".exe")) name = name.Substring(0, name.LastIndexOf(".exe"));
 
                 Process[] proArr = Process.GetProcessesByName(name);
+                // Mono 에서는 관리 프로그램의 프로세스 이름이 런타임(mono) 이름이므로, mono 프로세스는 명령줄의 .exe 이름으로도 찾는다.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    proArr = proArr.Concat(Process.GetProcesses().Where(pro =>
+                    {
+                        try
+                        {
+                            string exe = File.ReadAllText("/proc/" + pro.Id + "/cmdline").Split('\0').Skip(1).FirstOrDefault(arg => arg.EndsWith(".exe"));
+                            return pro.ProcessName.StartsWith("mono") && exe != null && String.Compare(Path.GetFileNameWithoutExtension(exe), name, true) == 0;
+                        }
+                        catch (Exception)
+                        {
+                            return false;
+                        }
+                    })).ToArray();
+                }
                 Process current = Process.GetCurrentProcess();
 
                 foreach (Process pro in proArr)
