@@ -125,7 +125,7 @@ namespace PribeVex
             TmpSpec += "0000";
             TmpSpec += Info.GetSelectedTargetElement("FILE_INDEX");
             TmpSpec += Info.PatchTargetInfos["01"].GetElement("FILE_SERIAL");
-            TmpSpec += Info.GetSelectedTargetElement("CatID").PadRight(10);
+            TmpSpec += Info.CatID.PadRight(10);
             TmpSpec += myIPAddress;
             TmpSpec += strYYYYMMDDhhmmss;
             TmpSpec += DLLFuntion.TMS_MD5("XXXXXXXXXX", 10, myIPAddress + strYYYYMMDDhhmmss, myIPAddress.Length + strYYYYMMDDhhmmss.Length).PadRight(32);
