@@ -115,14 +115,15 @@ namespace PribeVex
 				case Define.E_RESULT_CODE.E_RC_SUCCESS:
 					{
 						parsingProcess_RemoveTmp();
+						// OCX registration reads the package's HOME_UPDATE, so it runs before the
+						// package is removed below.
+						parsingProcess_RegistOCX();
 						if (InfoData.Instance.Rebooted == true)
 						{
 							// The package file is removed only after the post-reboot pass, because
 							// the pre-reboot run still needs it afterwards.
 							Util.UpdateFileRemove(updateFilePath);
 						}
-
-						parsingProcess_RegistOCX();
 						break;
 					}
 				case Define.E_RESULT_CODE.E_RC_P_ERROR_MAKE_BACKUP:
@@ -133,7 +134,7 @@ namespace PribeVex
 				case Define.E_RESULT_CODE.E_RC_P_ERROR_PATCH_DIR_OR_FILE_MISSING:
 				case Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_PATCH_TO_ORIGINAL:
 					{
-						eResCode = workingClass.Rollback();
+						eResCode = workingClass.Rollback(eResCode);
 						parsingProcess_RemoveTmp();
 						break;
 					}

@@ -22,7 +22,8 @@ namespace PribeVex
 		/// <summary>
 		/// 백업 폴더에 파일로 원 상복귀 시킨다.
 		/// </summary>
-		public abstract Define.E_RESULT_CODE Rollback();
+		/// <param name="ePatchResult">복귀하게 된 패치 오류 코드</param>
+		public abstract Define.E_RESULT_CODE Rollback(Define.E_RESULT_CODE ePatchResult);
 
 		public abstract Define.E_RESULT_CODE RevertDummyData();
 

@@ -237,14 +237,18 @@ namespace PribeVex
         /// undoing the rename is the whole rollback. Otherwise, backups are copied back over the
         /// targets.
         /// </summary>
-        public override Define.E_RESULT_CODE Rollback()
+        public override Define.E_RESULT_CODE Rollback(Define.E_RESULT_CODE ePatchResult)
         {
-            Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
+            Define.E_RESULT_CODE ret = ePatchResult;
 
             if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo("01") ||
                     true == Util.isProcess(InfoData.Instance.GetSelectedTargetElement("FILE_NAME")))
             {
-                ret = RevertDummyData();
+                // A revert that succeeds still reports the patch error.
+                if (Define.E_RESULT_CODE.E_RC_SUCCESS != RevertDummyData())
+                {
+                    ret = Define.E_RESULT_CODE.E_RC_P_ERROR_REVERT_DUMMY;
+                }
             }
             else
             {
@@ -268,9 +272,9 @@ namespace PribeVex
 
                         if (false == bDatail)
                         {
-                            // ret starts as SUCCESS and is set only inside this loop, so neither
-                            // patch-failure code can be seen in it on the first entry. A later
-                            // entry's result can replace an earlier one.
+                            // ret starts as the patch error, so a full restore still reports it,
+                            // and a missing backup turns it into the matching rollback code. A
+                            // later entry's result can replace an earlier one.
                             if (ret == Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_PATCH_TO_ORIGINAL)
                             {
                                 ret = Define.E_RESULT_CODE.E_RC_P_ERROR_BACKUP_DIR_MISSING_W_COPY_PATCH_TO_ORIGINAL;

@@ -224,9 +224,9 @@ namespace PribeVex
         /// Always copies backups back over the targets. Every entry that is not new gets a restore
         /// attempt, even after an earlier one has failed.
         /// </summary>
-        public override Define.E_RESULT_CODE Rollback()
+        public override Define.E_RESULT_CODE Rollback(Define.E_RESULT_CODE ePatchResult)
         {
-            Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
+            Define.E_RESULT_CODE ret = ePatchResult;
             Util.AgentLogPrint(string.Format("parsingProcess_Rollback"));
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
@@ -245,9 +245,9 @@ namespace PribeVex
                         bDatail = File.Exists(patchInfo.BackupPath);
                     }
 
-                    // ret is only set in this loop, so the first entry always falls to UNHANDLED
-                    // or to the last branch of the catch. The final code reflects the last failing
-                    // entry.
+                    // ret starts as the patch error, so a full restore still reports it, and a
+                    // missing backup or failed restore turns it into the matching rollback code.
+                    // The final code reflects the last failing entry.
                     if (false == bDatail)
                     {
                         if (ret == Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_PATCH_TO_ORIGINAL)
