@@ -26,6 +26,8 @@ namespace PribeVex.Tests
         /// </summary>
         public static void Reset(params string[] verInfoLines)
         {
+            // The UI thread comes first: the forms that the agent makes on other threads post to it.
+            Ui.Invoke(() => { });
             File.Delete(VerInfo);
             if (verInfoLines.Length > 0)
                 File.WriteAllLines(VerInfo, verInfoLines);
@@ -107,6 +109,9 @@ namespace PribeVex.Tests
             return dir;
         }
 
+        /// <summary>
+        /// Starts the program under Mono; the test ends it with Kill.
+        /// </summary>
         public static Process Run(string dir, string exe, string args = "", bool output = false)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, exe) + "\" " + args)
@@ -120,20 +125,20 @@ namespace PribeVex.Tests
         }
 
         /// <summary>
-        /// Processes running this exe under Mono, found by their command line.
+        /// Processes whose command line names this file, or a file in this folder.
         /// </summary>
-        public static int[] Running(string exePath)
+        public static int[] Running(string path)
         {
             return Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit)).Where(pid =>
             {
-                try { return File.ReadAllText("/proc/" + pid + "/cmdline").Split('\0').Contains(exePath); }
+                try { return File.ReadAllText("/proc/" + pid + "/cmdline").Split('\0').Any(a => a.StartsWith(path)); }
                 catch (IOException) { return false; }
             }).Select(int.Parse).ToArray();
         }
 
-        public static void Kill(string exePath)
+        public static void Kill(string path)
         {
-            foreach (int pid in Running(exePath))
+            foreach (int pid in Running(path))
             {
                 try { Process.GetProcessById(pid).Kill(); } catch (Exception) { }
             }
@@ -183,10 +188,23 @@ namespace PribeVex.Tests
         public readonly string Packages = Agent.NewDir();
         readonly Process process;
 
+        readonly System.Collections.Concurrent.ConcurrentQueue<string> requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
         public Server()
         {
             process = Agent.Run(Agent.Dir, "TmsServer.exe", "\"" + Packages + "\"", true);
-            Assert.StartsWith("TmsServer:", process.StandardOutput.ReadLine());
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) requests.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+            Agent.WaitUntil(() => Requests("TmsServer:") == 1 || process.HasExited, "the TMS stand-in");
+            Assert.False(process.HasExited, "the TMS stand-in did not start");
+        }
+
+        /// <summary>
+        /// How many requests of this type (VC, AU, DT) the stand-in has answered.
+        /// </summary>
+        public int Requests(string type)
+        {
+            return requests.Count(r => r.StartsWith(type));
         }
 
         /// <summary>
@@ -223,30 +241,57 @@ namespace PribeVex.Tests
     }
 
     /// <summary>
-    /// FormMain as Program.Main runs it, on a UI thread of its own.
+    /// The one UI thread of the tests. Mono's WindowsFormsSynchronizationContext posts every
+    /// BackgroundWorker completion to the thread that first made a control, so the forms of all
+    /// tests live on this thread, which makes the first control.
     /// </summary>
-    sealed class MainRun
+    static class Ui
     {
-        public FormMain Form;
-        readonly Thread thread;
+        static readonly Control marshal = Start();
 
-        public MainRun()
+        static Control Start()
         {
+            Control control = null;
             ManualResetEvent created = new ManualResetEvent(false);
-            thread = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
-                Form = new FormMain();
+                control = new Control();
+                control.CreateControl();
                 created.Set();
-                Application.Run(Form);
+                Application.Run();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
-            // A clean start like the program's own main thread: the test runner's context stays behind.
             using (ExecutionContext.SuppressFlow())
             {
                 thread.Start();
             }
             created.WaitOne();
+            return control;
+        }
+
+        public static void Invoke(Action action)
+        {
+            marshal.Invoke(action);
+        }
+    }
+
+    /// <summary>
+    /// FormMain as Program.Main runs it, on the UI thread.
+    /// </summary>
+    sealed class MainRun
+    {
+        public FormMain Form;
+        readonly ManualResetEvent closed = new ManualResetEvent(false);
+
+        public MainRun()
+        {
+            Ui.Invoke(() =>
+            {
+                Form = new FormMain();
+                Form.FormClosed += (s, e) => closed.Set();
+                Form.Show();
+            });
         }
 
         public string State { get { return Agent.Get<TextBox>(Form, "txtStateMsg").Text; } }
@@ -256,14 +301,14 @@ namespace PribeVex.Tests
         /// </summary>
         public void EndsWith(string state, int ms = 60000)
         {
-            Agent.WaitUntil(() => State.Contains(state) || !thread.IsAlive, state, ms);
+            Agent.WaitUntil(() => State.Contains(state) || closed.WaitOne(0), state, ms);
             Assert.Contains(state, State);
-            Assert.True(thread.Join(ms), "FormMain did not close");
+            Assert.True(closed.WaitOne(ms), "FormMain did not close");
         }
 
         public bool Closed(int ms)
         {
-            return thread.Join(ms);
+            return closed.WaitOne(ms);
         }
 
         /// <summary>

@@ -37,10 +37,14 @@ namespace PribeVex.Tests
         public void AnArgument_ChoosesTheTarget_AndIsSavedToVerInfo()
         {
             string dir = Agent.CopyProgram();
-            using (var agent = Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"02\",FILE_SERIAL=\"000150\",FILE_VERSION=\"0150\",CAT_ID=\"12345678\""))
+            try
             {
                 // No server runs: the version check that follows fails and the program ends.
-                Assert.True(agent.WaitForExit(30000));
+                Assert.True(Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"02\",FILE_SERIAL=\"000150\",FILE_VERSION=\"0150\",CAT_ID=\"12345678\"").WaitForExit(30000));
+            }
+            finally
+            {
+                Agent.Kill(dir);
             }
             Assert.Equal("02", Agent.Ini("Option", "LAST_SELECTEED_FILE_TYPE", dir));
             Assert.Equal("000150", Agent.Ini("02", "FILE_SERIAL", dir));
@@ -51,12 +55,17 @@ namespace PribeVex.Tests
         public void AnUnknownTarget_FallsBackToTheOptionDialog()
         {
             string dir = Agent.CopyProgram();
-            using (var agent = Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"99\""))
+            try
             {
+                var agent = Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"99\"");
                 // The dialog's close button ends the program without saving a choice.
                 Agent.WaitWindow("[업데이트 대상 선택]");
                 Agent.ClickOn("닫기");
                 Assert.True(agent.WaitForExit(30000));
+            }
+            finally
+            {
+                Agent.Kill(dir);
             }
             Assert.Equal("00", Agent.Ini("Option", "LAST_SELECTEED_FILE_TYPE", dir));
         }
