@@ -54,7 +54,9 @@ namespace PribeVex
             {
                 if (LogWriteWaitQueue.Count <= 0)
                 {
-                    Util.Delay(10);
+                    // The writer thread has no window, so it sleeps without pumping messages: under
+                    // Mono, DoEvents here races the UI thread on the X connection and hangs it.
+                    Util.Delay(10, false);
                     continue;
                 }
 
