@@ -27,6 +27,12 @@ namespace PribeVex.Tests
         public static void Reset(params string[] verInfoLines)
         {
             // The UI thread comes first: the forms that the agent makes on other threads post to it.
+            // Forms that a failed test left open are closed.
+            Ui.Invoke(() => { });
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                try { form.BeginInvoke((Action)form.Close); } catch (Exception) { }
+            }
             Ui.Invoke(() => { });
             File.Delete(VerInfo);
             if (verInfoLines.Length > 0)
@@ -54,6 +60,23 @@ namespace PribeVex.Tests
             string dir = Path.Combine(Path.GetTempPath(), "ntms-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>
+        /// Writes files (text or bytes) by their paths inside the folder.
+        /// </summary>
+        public static string Write(string folder, params object[] pathsAndContents)
+        {
+            for (int i = 0; i < pathsAndContents.Length; i += 2)
+            {
+                string path = Path.Combine(folder, (string)pathsAndContents[i]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                if (pathsAndContents[i + 1] is string text)
+                    File.WriteAllText(path, text);
+                else
+                    File.WriteAllBytes(path, (byte[])pathsAndContents[i + 1]);
+            }
+            return folder;
         }
 
         public static void WaitUntil(Func<bool> condition, string what, int ms = 30000)
@@ -91,9 +114,33 @@ namespace PribeVex.Tests
             return found;
         }
 
+        /// <summary>
+        /// Reads a control on its form's thread, once the form has taken its content.
+        /// </summary>
+        public static T Read<T>(Form form, Func<T> read)
+        {
+            IAsyncResult done = form.BeginInvoke(read);
+            Assert.True(done.AsyncWaitHandle.WaitOne(30000), form.Name + " is busy");
+            return (T)form.EndInvoke(done);
+        }
+
         public static void Click(Form form, string button)
         {
-            form.Invoke((Action)(() => Get<Button>(form, button).PerformClick()));
+            IAsyncResult clicked = form.BeginInvoke((Action)(() => Get<Button>(form, button).PerformClick()));
+            Assert.True(clicked.AsyncWaitHandle.WaitOne(30000), button + " was not clicked");
+        }
+
+        /// <summary>
+        /// Closes a dialog until the run that it holds goes on: Mono loses a Close that comes
+        /// before the dialog's own loop has started.
+        /// </summary>
+        public static void CloseUntil(Form dialog, Func<bool> goesOn)
+        {
+            WaitUntil(() =>
+            {
+                try { dialog.BeginInvoke((Action)dialog.Close); } catch (Exception) { }
+                return goesOn();
+            }, dialog.Text + " to close");
         }
 
         // ---- DRAVEZA-NTMS.exe and the other programs as processes ----
@@ -213,16 +260,7 @@ namespace PribeVex.Tests
         /// </summary>
         public void Add(string name, string[] messages, params object[] pathsAndContents)
         {
-            string folder = Agent.NewDir();
-            for (int i = 0; i < pathsAndContents.Length; i += 2)
-            {
-                string path = Path.Combine(folder, (string)pathsAndContents[i]);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                if (pathsAndContents[i + 1] is string text)
-                    File.WriteAllText(path, text);
-                else
-                    File.WriteAllBytes(path, (byte[])pathsAndContents[i + 1]);
-            }
+            string folder = Agent.Write(Agent.NewDir(), pathsAndContents);
             Process.Start(new ProcessStartInfo("tar", "czf \"" + Path.Combine(Packages, name + ".tar.gz") + "\" -C \"" + folder + "\" .") { UseShellExecute = false }).WaitForExit();
             File.WriteAllLines(Path.Combine(Packages, name + ".txt"), messages);
         }
@@ -236,7 +274,7 @@ namespace PribeVex.Tests
         public void Dispose()
         {
             process.Kill();
-            process.WaitForExit();
+            process.WaitForExit(10000);
         }
     }
 
@@ -272,7 +310,9 @@ namespace PribeVex.Tests
 
         public static void Invoke(Action action)
         {
-            marshal.Invoke(action);
+            IAsyncResult done = marshal.BeginInvoke(action);
+            Assert.True(done.AsyncWaitHandle.WaitOne(60000), "the UI thread is busy");
+            marshal.EndInvoke(done);
         }
     }
 

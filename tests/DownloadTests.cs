@@ -28,7 +28,7 @@ namespace PribeVex.Tests
                 run.PickLastTarget();
 
                 Form ask = Agent.WaitForm("FormSelectExecutePatch");
-                Assert.Equal(new[] { "새 버전 0200 이 있습니다.", "업데이트 하시겠습니까?" }, Agent.Get<TextBox>(ask, "txtMessage").Lines.Take(2));
+                Assert.Equal(new[] { "새 버전 0200 이 있습니다.", "업데이트 하시겠습니까?" }, Agent.Read(ask, () => Agent.Get<TextBox>(ask, "txtMessage").Lines.Take(2).ToArray()));
                 Agent.Click(ask, "btnCancel");
                 run.EndsWith("[업데이트 취소]");
             }

@@ -24,8 +24,7 @@ namespace PribeVex.Tests
                 MainRun second = new MainRun();
                 Form box = Agent.WaitForm("MessageBoxForm");
                 Assert.Equal("이미 실행 중 입니다.", Agent.Get<string>(box, "msgbox_text"));
-                box.Invoke((Action)box.Close);
-                Assert.True(second.Closed(10000));
+                Agent.CloseUntil(box, () => second.Closed(1000));
             }
             finally
             {
@@ -77,8 +76,8 @@ namespace PribeVex.Tests
             MainRun run = new MainRun();
             Form option = Agent.WaitForm("FormOption");
             ListBox targets = Agent.Get<ListBox>(option, "ltbTargets");
-            Assert.Equal(new[] { "[01] DRAVEZA-NTMS.exe", "[02] SampleApp.exe" }, targets.Items.Cast<string>());
-            option.Invoke((Action)(() => targets.SelectedIndex = 1));
+            Assert.Equal(new[] { "[01] DRAVEZA-NTMS.exe", "[02] SampleApp.exe" }, Agent.Read(option, () => targets.Items.Cast<string>().ToArray()));
+            Agent.Read(option, () => targets.SelectedIndex = 1);
             Agent.Click(option, "btnPatch");
 
             // The pick is saved, and its version check finds no server.
