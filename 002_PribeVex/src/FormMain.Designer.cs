@@ -59,6 +59,7 @@ namespace PribeVex
             this.txtStateMsg.Name = "txtStateMsg";
             this.txtStateMsg.Size = new System.Drawing.Size(425, 153);
             this.txtStateMsg.TabIndex = 2;
+            this.txtStateMsg.TabStop = false;
             this.txtStateMsg.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             // 
             // txtTopMsg
@@ -72,6 +73,7 @@ namespace PribeVex
             this.txtTopMsg.Name = "txtTopMsg";
             this.txtTopMsg.Size = new System.Drawing.Size(197, 44);
             this.txtTopMsg.TabIndex = 3;
+            this.txtTopMsg.TabStop = false;
             this.txtTopMsg.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             // 
             // button_CallOption
