@@ -26,9 +26,8 @@ namespace PribeVex.Tests
         /// </summary>
         public static void Reset(params string[] verInfoLines)
         {
-            // The UI thread comes first: the forms that the agent makes on other threads post to it.
-            // Forms that a failed test left open are closed.
-            Ui.Invoke(() => { });
+            // Forms that a failed test left open are closed. The UI thread comes first: the forms
+            // that the agent makes on other threads post to it.
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
                 try { form.BeginInvoke((Action)form.Close); } catch (Exception) { }
@@ -115,19 +114,18 @@ namespace PribeVex.Tests
         }
 
         /// <summary>
-        /// Reads a control on its form's thread, once the form has taken its content.
+        /// Reads a control on its thread, once its form has taken its content.
         /// </summary>
-        public static T Read<T>(Form form, Func<T> read)
+        public static T Read<T>(Control control, Func<T> read, int ms = 30000)
         {
-            IAsyncResult done = form.BeginInvoke(read);
-            Assert.True(done.AsyncWaitHandle.WaitOne(30000), form.Name + " is busy");
-            return (T)form.EndInvoke(done);
+            IAsyncResult done = control.BeginInvoke(read);
+            Assert.True(done.AsyncWaitHandle.WaitOne(ms), control.Name + " is busy");
+            return (T)control.EndInvoke(done);
         }
 
         public static void Click(Form form, string button)
         {
-            IAsyncResult clicked = form.BeginInvoke((Action)(() => Get<Button>(form, button).PerformClick()));
-            Assert.True(clicked.AsyncWaitHandle.WaitOne(30000), button + " was not clicked");
+            Read(form, () => { Get<Button>(form, button).PerformClick(); return button; });
         }
 
         /// <summary>
@@ -293,7 +291,7 @@ namespace PribeVex.Tests
             ManualResetEvent created = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
             {
-                control = new Control();
+                control = new Control { Name = "The UI thread" };
                 control.CreateControl();
                 created.Set();
                 Application.Run();
@@ -310,9 +308,7 @@ namespace PribeVex.Tests
 
         public static void Invoke(Action action)
         {
-            IAsyncResult done = marshal.BeginInvoke(action);
-            Assert.True(done.AsyncWaitHandle.WaitOne(60000), "the UI thread is busy");
-            marshal.EndInvoke(done);
+            Agent.Read(marshal, () => { action(); return true; }, 60000);
         }
     }
 

@@ -37,6 +37,20 @@ namespace PribeVex.Tests
             return parsing;
         }
 
+        /// <summary>
+        /// The tool's package 01_000200 for the program copied into dir: its config with the new
+        /// serial and this FileList.ini. It ships no program file: the test host maps
+        /// DRAVEZA-NTMS.exe, and the agent ends every other program that uses a program file of
+        /// the package.
+        /// </summary>
+        static void AddToolPackage(Server server, string dir, string fileList)
+        {
+            string config = File.ReadAllText(Path.Combine(dir, "DRAVEZA-NTMS.exe.config"));
+            server.Add("01_000200_0200_Y", new string[0], "ParsingInfo.xml", Xml("APP", dir),
+                "HOME_UPDATE/DRAVEZA-NTMS.exe.config", config.Replace("<value>000100</value>", "<value>000200</value>"),
+                "HOME_UPDATE/FileList.ini", fileList);
+        }
+
         [Fact]
         public void AnAppPackage_EndsTheRunningTarget_PatchesIt_AndStartsIt()
         {
@@ -127,16 +141,11 @@ namespace PribeVex.Tests
         public void TheToolsOwnPackage_IsPatchedAside_AndFinishedByTheRelaunchedAgent()
         {
             string dir = Agent.CopyProgram();
-            string config = File.ReadAllText(Path.Combine(dir, "DRAVEZA-NTMS.exe.config"));
             try
             {
                 using (Server server = new Server())
                 {
-                    // A tool package of its config: the test host maps DRAVEZA-NTMS.exe, and the
-                    // agent ends every other program that uses a program file of the package.
-                    server.Add("01_000200_0200_Y", new string[0], "ParsingInfo.xml", Xml("APP", dir),
-                        "HOME_UPDATE/DRAVEZA-NTMS.exe.config", config.Replace("<value>000100</value>", "<value>000200</value>"),
-                        "HOME_UPDATE/FileList.ini", "[01]\r\nFILE_INDEX=01\r\nFILE_NAME=DRAVEZA-NTMS.exe\r\n[03]\r\nFILE_INDEX=03\r\nFILE_NAME=Other.exe\r\n");
+                    AddToolPackage(server, dir, "[01]\r\nFILE_INDEX=01\r\nFILE_NAME=DRAVEZA-NTMS.exe\r\n[03]\r\nFILE_INDEX=03\r\nFILE_NAME=Other.exe\r\n");
                     Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"01\"");
                     Agent.PressReturnOn("[업데이트 안내]");
 
@@ -160,14 +169,11 @@ namespace PribeVex.Tests
         {
             string dir = Agent.CopyProgram();
             string home = Agent.NewDir();
-            string config = File.ReadAllText(Path.Combine(dir, "DRAVEZA-NTMS.exe.config"));
             try
             {
                 using (Server server = new Server())
                 {
-                    server.Add("01_000200_0200_Y", new string[0], "ParsingInfo.xml", Xml("APP", dir),
-                        "HOME_UPDATE/DRAVEZA-NTMS.exe.config", config.Replace("<value>000100</value>", "<value>000200</value>"),
-                        "HOME_UPDATE/FileList.ini", File.ReadAllText(Path.Combine(dir, "FileList.ini")));
+                    AddToolPackage(server, dir, File.ReadAllText(Path.Combine(dir, "FileList.ini")));
                     server.Add("02_000200_0200_Y", new string[0], "ParsingInfo.xml", Xml("APP", home), "HOME_UPDATE/SampleApp.exe", Bytes("DRAVEZA-NTMS-Booter.exe"));
                     Agent.Run(dir, "DRAVEZA-NTMS.exe", "FILE_INDEX=\"02\",FILE_SERIAL=\"000100\"");
                     Agent.PressReturnOn("[업데이트 안내]");
