@@ -135,6 +135,12 @@ namespace PribeVex.Tests
                 cancelled.EndsWith("사용자 업데이트 취소");
                 Assert.Equal("old", File.ReadAllText(Path.Combine(home, "SampleApp.exe")));
             }
+
+            // A relaunched run whose package fails with an unidentified error goes back to the previous serial and version.
+            Agent.Reset("[Option]", "LAST_SELECTEED_FILE_TYPE=02", "REBOOTED=True", "[02]", "FILE_SERIAL=000200", "FILE_VERSION=0200", "PREV_FILE_SERIAL=000100", "PREV_FILE_VERSION=0100");
+            Agent.Write(Util.GetAppDataPath(), "02000200/ParsingInfo.xml", Xml("FW", home));
+            new MainRun().EndsWith("식별 불가능한 에러");
+            Assert.Equal(new[] { "000100", "0100", "False" }, new[] { Agent.Ini("02", "FILE_SERIAL"), Agent.Ini("02", "FILE_VERSION"), Agent.Ini("Option", "REBOOTED") });
         }
 
         [Fact]
@@ -200,13 +206,19 @@ namespace PribeVex.Tests
         {
             string home = Agent.NewDir();
             string marker = Path.Combine(home, "registered");
-            string source = Agent.Write(Agent.NewDir(), "reg.c", "#include <stdio.h>\nvoid DllRegisterServer(void) { FILE *f = fopen(\"" + marker + "\", \"w\"); fclose(f); }\n");
+            string source = Agent.Write(Agent.NewDir(), "reg.c", "#include <stdio.h>\nint DllRegisterServer(void) { FILE *f = fopen(\"" + marker + "\", \"w\"); fclose(f); return 0; }\n",
+                "bad.c", "int DllRegisterServer(void) { return (int)0x80004005; }\n");
             Process.Start(new ProcessStartInfo("gcc", "-shared -fPIC -o \"" + source + "/Reg.ocx\" \"" + source + "/reg.c\"") { UseShellExecute = false }).WaitForExit();
+            Process.Start(new ProcessStartInfo("gcc", "-shared -fPIC -o \"" + source + "/Bad.ocx\" \"" + source + "/bad.c\"") { UseShellExecute = false }).WaitForExit();
             Agent.Reset("[Option]", "LAST_SELECTEED_FILE_TYPE=02");
             Agent.Write(Util.GetAppDataPath(), "02000200/ParsingInfo.xml", Xml("APP", home), "02000200/HOME_UPDATE/Reg.ocx", File.ReadAllBytes(Path.Combine(source, "Reg.ocx")));
 
             Assert.Equal(Define.E_RESULT_CODE.E_RC_SUCCESS, Parse("02000200").GetResCode());
             Assert.True(File.Exists(marker));
+
+            // A registration that answers with a failure code is no success.
+            Assert.True(Util.UpdateRegsvr32(Path.Combine(home, "Reg.ocx")));
+            Assert.False(Util.UpdateRegsvr32(Path.Combine(source, "Bad.ocx")));
         }
 
         [Fact]
@@ -263,6 +275,22 @@ namespace PribeVex.Tests
             Assert.True(work.DeleteDummyFiles(target, true));
             Assert.Empty(Directory.GetFiles(target, "DUMMY_*", SearchOption.AllDirectories));
             Assert.Equal("A", File.ReadAllText(Path.Combine(target, "a.txt")));
+
+            // A file entry, whose patch file differs from it only in case: set aside, then reverted.
+            string file = Path.Combine(target, "c.txt"), patchFile = Path.Combine(Agent.Write(Agent.NewDir(), "C.TXT", "C"), "C.TXT");
+            Assert.True(work.RenameWorkFunc(file, patchFile, false));
+            Assert.Equal("c", File.ReadAllText(Path.Combine(target, "DUMMY_c.txt")));
+            File.Copy(patchFile, file);
+            Assert.True(work.RevertDummyFiles(file, patchFile, false));
+            Assert.Equal("c", File.ReadAllText(file));
+            Assert.False(File.Exists(Path.Combine(target, "DUMMY_c.txt")));
+
+            // A package without FileList.ini leaves the targets as they are.
+            Agent.Reset("[Option]", "LAST_SELECTEED_FILE_TYPE=02");
+            VarInfoINIUpdater noFileList = new VarInfoINIUpdater(Agent.NewDir());
+            Assert.Equal(Define.E_RESULT_CODE.E_RC_SUCCESS, noFileList.ApplyVarInfoUpdateDatas());
+            ((IDisposable)noFileList).Dispose();
+            Assert.Equal(new[] { "01", "02" }, InfoData.Instance.PatchTargetInfos.Keys);
         }
 
         [Fact]
@@ -310,6 +338,15 @@ namespace PribeVex.Tests
             Assert.Equal(Define.E_RESULT_CODE.E_RC_P_ERROR_PATCH_DIR_OR_FILE_MISSING, unknown.eResultCode);
 
             Assert.Equal(Define.E_RESULT_CODE.E_RC_P_ERROR_PATH_INFO_XML_NOT_FOUND, new ParsingInfoMgr(Agent.NewDir()).eResultCode);
+
+            // An element with an end tag, and relative paths with no Environment attribute.
+            File.WriteAllText(Path.Combine(package, "ParsingInfo.xml"), "<PATCH>\n  <PARSING_INFO ParsingType=\"APP\" EXE_NAME=\"SampleApp.exe\">\n    <NOTE />\n  </PARSING_INFO>\n"
+                + "  <HOME_DIR_INFO RelativePath=\"app\" />\n  <SYS_DIR_INFO RelativePath=\"sys\" />\n</PATCH>\n");
+            ParsingInfoMgr closed = new ParsingInfoMgr(package);
+            Assert.Equal(Define.ParsingType.PTE_APP, closed.parsingType);
+            Assert.Equal("SampleApp.exe", closed.GetExeFileName());
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "app"), closed.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME).TargetPath);
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "sys"), closed.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.SYSTEM).TargetPath);
         }
     }
 }

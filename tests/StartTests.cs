@@ -125,6 +125,8 @@ namespace PribeVex.Tests
             // An unknown index fails and keeps the choice; a path argument rides along but stays out of the agent's arguments.
             Assert.False(info.ApplyArgsToVarInfo("FILE_INDEX=\"99\""));
             Assert.Equal("02", info.LastSelectedFileType);
+            Assert.False(info.ApplyArgsToVarInfo("FILE_INDEX=\"99\",FILE_SERIAL=\"000999\",FILE_VERSION=\"0999\""));
+            Assert.Equal(new[] { "000123", "0000" }, new[] { Agent.Ini("02", "FILE_SERIAL"), Agent.Ini("02", "FILE_VERSION") });
             Assert.True(info.ApplyArgsToVarInfo("FILE_INDEX=\"02\",TARGET_DIR_PATH=\"/tmp/mods\""));
             Assert.Equal("/tmp/mods", info.GetSelectedTargetElement("TARGET_DIR_PATH"));
             Assert.DoesNotContain("TARGET_DIR_PATH", info.MakeAgrsByVarInfo());

@@ -150,8 +150,11 @@ namespace PribeVex
 						{
 							//dummy 파일 되돌리기
 							eResCode = errIniRes;
-							// Overwrites the INI error with the revert result.
-							eResCode = workingClass.RevertDummyData();
+							// A revert that succeeds still reports the INI error; a failed one reports itself.
+							if (Define.E_RESULT_CODE.E_RC_SUCCESS != workingClass.RevertDummyData())
+							{
+								eResCode = Define.E_RESULT_CODE.E_RC_P_ERROR_REVERT_DUMMY;
+							}
 						}
 						break;
 					}

@@ -101,9 +101,9 @@ namespace PribeVex
 					FileInfo compareInfo = new FileInfo(sourcePath);
 					FileInfo patchFileInfo = new FileInfo(comparePath);
 
-					// Names already match through the lookup above; a case-only difference makes
-					// CompareTo nonzero and the file stays unrenamed.
-					if ( patchFileInfo.Name.CompareTo(compareInfo.Name) == 0 )
+					// Names are compared without case, as Windows finds the file by name: a
+					// case-only difference still sets the original aside.
+					if ( String.Compare(patchFileInfo.Name, compareInfo.Name, true) == 0 )
 					{
 						String tempDummyFileName = "DUMMY_" + compareInfo.Name;
 						// A leftover dummy from an earlier run is removed first because File.Move
@@ -169,6 +169,17 @@ namespace PribeVex
 							// prefix.
 							File.Move(info.FullName, Path.Combine(info.Directory.FullName, info.Name.Replace("DUMMY_", "")));
 						}
+					}
+				}
+				else
+				{
+					// A file set aside by RenameWorkFunc: the patched file goes, the dummy takes its name back.
+					FileInfo TargetFileInfo = new FileInfo(_TargetFilePath);
+					String dummyFilePath = Path.Combine(TargetFileInfo.Directory.FullName, "DUMMY_" + TargetFileInfo.Name);
+					if (File.Exists(dummyFilePath))
+					{
+						File.Delete(TargetFileInfo.FullName);
+						File.Move(dummyFilePath, TargetFileInfo.FullName);
 					}
 				}
 			}

@@ -531,7 +531,9 @@ namespace PribeVex
             else
             {
                 // The relaunch flag is cleared and persisted first so a failed run does not
-                // re-enter the parsing step on the next start. REBOOTING_NOW below sets it again.
+                // re-enter the parsing step on the next start. REBOOTING_NOW below sets it again,
+                // and an unidentified error of a relaunched run restores the previous values.
+                bool bRebooted = InfoData.Instance.Rebooted;
                 InfoData.Instance.Rebooted = false;
                 InfoData.Instance.SaveOptionSet_REBOOTED();
 
@@ -625,12 +627,12 @@ namespace PribeVex
                     default:
                         txtStateMsg.Text = "[실패]" + "\r\n" + "패치 진행 중 식별 불가능한 에러 발생" + "\n" + parsingProcess.GetResCode();
                         
-                        if (InfoData.Instance.Rebooted)
+                        if (bRebooted)
                         {
-                            InfoData.Instance.SetSelectedTargetElement("PREV_FILE_SERIAL", "000000");
-                            InfoData.Instance.SetSelectedTargetElement("PREV_FILE_VERSION", "0000");
                             InfoData.Instance.SetSelectedTargetElement("FILE_SERIAL", InfoData.Instance.GetSelectedTargetElement("PREV_FILE_SERIAL"));
                             InfoData.Instance.SetSelectedTargetElement("FILE_VERSION", InfoData.Instance.GetSelectedTargetElement("PREV_FILE_VERSION"));
+                            InfoData.Instance.SetSelectedTargetElement("PREV_FILE_SERIAL", "000000");
+                            InfoData.Instance.SetSelectedTargetElement("PREV_FILE_VERSION", "0000");
                             InfoData.Instance.Rebooted = false;
                         }
 

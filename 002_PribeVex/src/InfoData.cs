@@ -210,7 +210,8 @@ namespace PribeVex
                         case "FILE_VERSION":
                         case "TARGET_DIR_PATH":
                             {
-                                PatchTargetInfos[LastSelectedFileType].SetElement(ArgName, ArgVal);
+                                // After an unknown FILE_INDEX the values are dropped, not written onto the previously selected target.
+                                if (isSucceed) PatchTargetInfos[LastSelectedFileType].SetElement(ArgName, ArgVal);
                                 break;
                             }
                         default: break;

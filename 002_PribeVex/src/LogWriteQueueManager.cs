@@ -100,10 +100,11 @@ namespace PribeVex
             String fullPath = String.Format("{3}\\\\{4}-{0:D4}{1:D2}{2:D2}.DAT", now_time.Year, now_time.Month, now_time.Day, currentPath, "TMSLOG");
             try
             {
-                FileStream file = new FileStream(fullPath, FileMode.Append, FileAccess.Write);
-                file.Write(log_arr, 0, log_arr.Length);
-                file.Flush();
-                file.Close();
+                using (FileStream file = new FileStream(fullPath, FileMode.Append, FileAccess.Write))
+                {
+                    file.Write(log_arr, 0, log_arr.Length);
+                    file.Flush();
+                }
             }
             catch (Exception ex)
             {
@@ -122,8 +123,14 @@ namespace PribeVex
                 if (disposing)
                 {
                     IsAlive = false;
+                    ConcurrentQueue<String> WaitQueue = LogWriteWaitQueue;
                     while (IsBusy)
                         Application.DoEvents();
+
+                    // The writer has stopped: the lines still waiting are written before the queue goes.
+                    String LogString;
+                    while (WaitQueue.TryDequeue(out LogString))
+                        WriteLog(LogString);
 
                     LogWriteThread = null;
 

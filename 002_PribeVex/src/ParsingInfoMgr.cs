@@ -66,7 +66,7 @@ namespace PribeVex
 
             while (xmlReader.Read())
             {
-                if (xmlReader.Name.CompareTo("PARSING_INFO") == 0)/// ParsingInfo.xml 파싱타입을 확인
+                if (xmlReader.Name.CompareTo("PARSING_INFO") == 0 && xmlReader.NodeType == XmlNodeType.Element)/// ParsingInfo.xml 파싱타입을 확인 (닫는 태그 제외)
                 {
                     switch (xmlReader.GetAttribute("ParsingType"))
                     {
@@ -105,7 +105,8 @@ namespace PribeVex
                         }                        
                         else if (this.parsingType.Equals(Define.ParsingType.PTE_APP)) 
                         {
-                            if (xmlReader.GetAttribute("Environment").Equals("Auto") || !Environment.Is64BitOperatingSystem)
+                            // Environment 속성이 없으면 Auto 로 처리
+                            if (null == xmlReader.GetAttribute("Environment") || xmlReader.GetAttribute("Environment").Equals("Auto") || !Environment.Is64BitOperatingSystem)
                             {
                                 envPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                             }
@@ -192,11 +193,11 @@ namespace PribeVex
                         {
                             if (osInfo.Platform.Equals(PlatformID.Win32NT) == true && osInfo.Version.Major.Equals(5) == true && osInfo.Version.Minor.Equals(1) == true)
                             {
-                                if (xmlReader.GetAttribute("Environment").CompareTo("x86") == 0)
+                                if (String.Compare(xmlReader.GetAttribute("Environment"), "x86") == 0)
                                 {
                                     envPath = System.Environment.ExpandEnvironmentVariables("%WinDir%\\SysWOW64\\");   // xp x64
                                 }
-                                else if (xmlReader.GetAttribute("Environment").CompareTo("x64") == 0)
+                                else if (String.Compare(xmlReader.GetAttribute("Environment"), "x64") == 0)
                                 {
                                     envPath = System.Environment.ExpandEnvironmentVariables("%windir%\\system32\\");  // xp x64
                                 }
@@ -207,11 +208,11 @@ namespace PribeVex
                             }
                             else
                             {
-                                if (xmlReader.GetAttribute("Environment").CompareTo("x86") == 0)
+                                if (String.Compare(xmlReader.GetAttribute("Environment"), "x86") == 0)
                                 {
                                     envPath = System.Environment.ExpandEnvironmentVariables("%WinDir%\\SysWOW64\\");    // x64
                                 }
-                                else if (xmlReader.GetAttribute("Environment").CompareTo("x64") == 0)
+                                else if (String.Compare(xmlReader.GetAttribute("Environment"), "x64") == 0)
                                 {
                                     envPath = System.Environment.ExpandEnvironmentVariables("%windir%\\Sysnative\\");  // x64
                                 }
@@ -229,7 +230,7 @@ namespace PribeVex
                             }
                             else
                             {
-                                envPath = System.Environment.ExpandEnvironmentVariables("%windir%\\Sysnative\\");  // x86
+                                envPath = System.Environment.ExpandEnvironmentVariables("%windir%\\system32\\");  // x86
                             }                         
                         }
 

@@ -20,7 +20,7 @@ namespace PribeVex
     static public class Util
     {
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void _DLLPROC();
+        delegate int _DLLPROC();
 
         // Agent Log
         static public void AgentLogPrint(String szLog)
@@ -122,9 +122,9 @@ namespace PribeVex
         {
             try
             {
-                if (name.Contains(".exe"))
+                if (name.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    name = name.Substring(0, name.LastIndexOf(".exe"));
+                    name = name.Substring(0, name.LastIndexOf(".exe", StringComparison.OrdinalIgnoreCase));
                 }
 
                 Process[] pArray = GetProcessesByName(name);
@@ -252,7 +252,7 @@ namespace PribeVex
             }
 
             Buffer.BlockCopy(bytData, index, bytesToGet, 0, count);
-            DT_STR = System.Text.Encoding.Default.GetString(bytesToGet).Trim();
+            DT_STR = System.Text.Encoding.Default.GetString(bytesToGet).Trim((char)0).Trim();
 
             if (DT_STR.Length > 0)
             {
@@ -364,9 +364,10 @@ namespace PribeVex
             // 업데이트용 파일 생성
             try
             {
-                FileStream file = new FileStream(zipPath, FileMode.Create);
-                file.Write(fileBuffer, 0, fileSize);
-                file.Close();
+                using (FileStream file = new FileStream(zipPath, FileMode.Create))
+                {
+                    file.Write(fileBuffer, 0, fileSize);
+                }
 
                 // 파일 압축 해제
                 GZipController.GZipController.DecompressToDirectory(zipPath, Path.Combine(Util.GetAppDataPath(), fileName));
@@ -561,9 +562,8 @@ namespace PribeVex
                     if (pdllEntry != IntPtr.Zero)
                     {
                         _DLLPROC dllEntry = (_DLLPROC)Marshal.GetDelegateForFunctionPointer(pdllEntry, typeof(_DLLPROC));
-                        dllEntry();
-
-                        ret = true;
+                        // DllRegisterServer 의 HRESULT: 음수이면 등록 실패
+                        ret = 0 <= dllEntry();
                     }
                     else
                     {
@@ -628,6 +628,7 @@ namespace PribeVex
                     result = true;
                 }
             }
+            p.Dispose();
 
             return result;
         }
@@ -679,6 +680,7 @@ namespace PribeVex
                         result = true;
                     }
                 }
+                p.Dispose();
             }
             return result;
         }

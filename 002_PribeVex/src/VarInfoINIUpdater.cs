@@ -22,6 +22,8 @@ namespace PribeVex
         {             
             this.rootPath = PatchDataDirPath;
             this.filePath = Path.Combine(PatchDataDirPath, "HOME_UPDATE", this.filePath);
+            // 목록은 파일이 없어도 비어 있는 채로 만든다 (적용과 Dispose 가 사용).
+            DefaultItemList = new Dictionary<string, string>();
 
 
             if (!File.Exists(filePath))
@@ -31,7 +33,6 @@ namespace PribeVex
             }
 
 
-            DefaultItemList = new Dictionary<string, string>();
             List<string> applicationList = new List<string>();
 
             DLLFuntion.GetIniFileTypes(out applicationList, filePath);

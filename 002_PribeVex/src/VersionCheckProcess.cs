@@ -52,6 +52,7 @@ namespace PribeVex
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_SENDDATA");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_SENDDATA;
+                socket.CloseSocekt();
                 return;
             }
 
@@ -63,12 +64,14 @@ namespace PribeVex
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_TIMEOUT");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_TIMEOUT;
+                socket.CloseSocekt();
                 return;
             }
             if (resSpecLen < 0)
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_READDATA");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_READDATA;
+                socket.CloseSocekt();
                 return;
             }
 

@@ -240,6 +240,7 @@ namespace PribeVex
             g.Clear(Color.Transparent);
             g.DrawImage(PribeVex.Properties.Resources.LoadngRotationImg, new PointF(0, 0));
 
+            mtx.Dispose();
             g.Dispose();
         }
 

@@ -60,9 +60,9 @@ namespace ElreTia
         {
             try
             {
-                // Only a lowercase ".exe" is cut, at its last occurrence, because
+                // ".exe" in any case is cut, at its last occurrence, because
                 // GetProcessesByName expects the name without the extension.
-                if (name.Contains(".exe")) name = name.Substring(0, name.LastIndexOf(".exe"));
+                if (name.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) >= 0) name = name.Substring(0, name.LastIndexOf(".exe", StringComparison.OrdinalIgnoreCase));
 
                 Process[] proArr = Process.GetProcessesByName(name);
                 // Mono 에서는 관리 프로그램의 프로세스 이름이 런타임(mono) 이름이므로, mono 프로세스는 명령줄의 .exe 이름으로도 찾는다.
