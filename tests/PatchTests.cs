@@ -208,17 +208,17 @@ namespace PribeVex.Tests
             string marker = Path.Combine(home, "registered");
             string source = Agent.Write(Agent.NewDir(), "reg.c", "#include <stdio.h>\nint DllRegisterServer(void) { FILE *f = fopen(\"" + marker + "\", \"w\"); fclose(f); return 0; }\n",
                 "bad.c", "int DllRegisterServer(void) { return (int)0x80004005; }\n");
-            Process.Start(new ProcessStartInfo("gcc", "-shared -fPIC -o \"" + source + "/Reg.ocx\" \"" + source + "/reg.c\"") { UseShellExecute = false }).WaitForExit();
-            Process.Start(new ProcessStartInfo("gcc", "-shared -fPIC -o \"" + source + "/Bad.ocx\" \"" + source + "/bad.c\"") { UseShellExecute = false }).WaitForExit();
+            foreach (string name in new[] { "reg", "bad" })
+                Process.Start(new ProcessStartInfo("gcc", "-shared -fPIC -o \"" + source + "/" + name + ".ocx\" \"" + source + "/" + name + ".c\"") { UseShellExecute = false }).WaitForExit();
             Agent.Reset("[Option]", "LAST_SELECTEED_FILE_TYPE=02");
-            Agent.Write(Util.GetAppDataPath(), "02000200/ParsingInfo.xml", Xml("APP", home), "02000200/HOME_UPDATE/Reg.ocx", File.ReadAllBytes(Path.Combine(source, "Reg.ocx")));
+            Agent.Write(Util.GetAppDataPath(), "02000200/ParsingInfo.xml", Xml("APP", home), "02000200/HOME_UPDATE/Reg.ocx", File.ReadAllBytes(Path.Combine(source, "reg.ocx")));
 
             Assert.Equal(Define.E_RESULT_CODE.E_RC_SUCCESS, Parse("02000200").GetResCode());
             Assert.True(File.Exists(marker));
 
             // A registration that answers with a failure code is no success.
             Assert.True(Util.UpdateRegsvr32(Path.Combine(home, "Reg.ocx")));
-            Assert.False(Util.UpdateRegsvr32(Path.Combine(source, "Bad.ocx")));
+            Assert.False(Util.UpdateRegsvr32(Path.Combine(source, "bad.ocx")));
         }
 
         [Fact]
