@@ -185,19 +185,19 @@ namespace PribeVex
 		{
 			Util.AgentLogPrint(String.Format("parsingProcess_RemoveTmp"));
 
-			string TempWorkSysPath = Path.Combine(Util.GetAppDataPath(), "tmpSYSDirectory");
+			string TempWorkSysPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_SYSBACKUP_DIRECTORY);
 			Util.DirectoryDelete(TempWorkSysPath);
 			TempWorkSysPath.Remove(0);
 
-			string TempWorkDocPath = Path.Combine(Util.GetAppDataPath(), "tmpDOCDirectory");
+			string TempWorkDocPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_DOCBACKUP_DIRECTORY);
 			Util.DirectoryDelete(TempWorkDocPath);
 			TempWorkDocPath.Remove(0);
 
-			string TempWorkHomePath = Path.Combine(Util.GetAppDataPath(), "tmpHOMEDirectory");
+			string TempWorkHomePath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_HOMBACKUP_DIRECTORY);
 			Util.DirectoryDelete(TempWorkHomePath);
 			TempWorkHomePath.Remove(0);
 
-			string TempWorkEtcPath = Path.Combine(Util.GetAppDataPath(), "tmpETCDirectory");
+			string TempWorkEtcPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_ETCBACKUP_DIRECTORY);
 			Util.DirectoryDelete(TempWorkEtcPath);
 			TempWorkEtcPath.Remove(0);
 		}

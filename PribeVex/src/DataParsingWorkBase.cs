@@ -105,7 +105,7 @@ namespace PribeVex
 					// case-only difference still sets the original aside.
 					if ( String.Compare(patchFileInfo.Name, compareInfo.Name, true) == 0 )
 					{
-						String tempDummyFileName = "DUMMY_" + compareInfo.Name;
+						String tempDummyFileName = Define.RENAME_TAG + compareInfo.Name;
 						// A leftover dummy from an earlier run is removed first because File.Move
 						// throws when the destination exists.
 						File.Delete(Path.Combine(compareInfo.Directory.FullName, tempDummyFileName));
@@ -162,12 +162,12 @@ namespace PribeVex
 							}
 						}
 
-						FileInfo[] PatchDummyFiles = TargetInfo.GetFiles("DUMMY_*.*");
+						FileInfo[] PatchDummyFiles = TargetInfo.GetFiles(Define.RENAME_TAG + "*.*");
 						foreach (FileInfo info in PatchDummyFiles)
 						{
 							// Replace strips every "DUMMY_" occurrence in the name, not only the
 							// prefix.
-							File.Move(info.FullName, Path.Combine(info.Directory.FullName, info.Name.Replace("DUMMY_", "")));
+							File.Move(info.FullName, Path.Combine(info.Directory.FullName, info.Name.Replace(Define.RENAME_TAG, "")));
 						}
 					}
 				}
@@ -175,7 +175,7 @@ namespace PribeVex
 				{
 					// A file set aside by RenameWorkFunc: the patched file goes, the dummy takes its name back.
 					FileInfo TargetFileInfo = new FileInfo(_TargetFilePath);
-					String dummyFilePath = Path.Combine(TargetFileInfo.Directory.FullName, "DUMMY_" + TargetFileInfo.Name);
+					String dummyFilePath = Path.Combine(TargetFileInfo.Directory.FullName, Define.RENAME_TAG + TargetFileInfo.Name);
 					if (File.Exists(dummyFilePath))
 					{
 						File.Delete(TargetFileInfo.FullName);
@@ -216,7 +216,7 @@ namespace PribeVex
 							break;
 					}
 
-					FileInfo[] patchDummyFiles = SourceInfo.GetFiles("DUMMY_*.*");
+					FileInfo[] patchDummyFiles = SourceInfo.GetFiles(Define.RENAME_TAG + "*.*");
 					if (Result)
 					{
 						foreach (FileInfo dummyInfo in patchDummyFiles)
@@ -234,7 +234,7 @@ namespace PribeVex
 				else
 				{
 					FileInfo comparePathFileInfo = new FileInfo(_FilePath);
-					String dummyFileName = "DUMMY_" + comparePathFileInfo.Name;
+					String dummyFileName = Define.RENAME_TAG + comparePathFileInfo.Name;
 					FileInfo[] dummyFileInfoList = comparePathFileInfo.Directory.GetFiles(dummyFileName);
 
 					foreach (FileInfo dummyFileInfo in dummyFileInfoList)

@@ -102,7 +102,7 @@ namespace PribeVex
             // Even when every copy succeeds, this condition returns REBOOTING_NOW instead of
             // success. Make_BackUp and Rollback test the same condition, so they must stay in
             // step.
-            if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo("01") ||
+            if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo(Define.TOOL_TYPE) ||
                 true == Util.isProcess(InfoData.Instance.GetSelectedTargetElement("FILE_NAME")))
             {
                 ret = Define.E_RESULT_CODE.E_RC_P_ERROR_REBOOTING_NOW;
@@ -189,7 +189,7 @@ namespace PribeVex
             // backup would leave some originals with no copy to return to.
             if (Define.E_RESULT_CODE.E_RC_SUCCESS == ret)
             {
-                if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo("01") ||
+                if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo(Define.TOOL_TYPE) ||
                     true == Util.isProcess(InfoData.Instance.GetSelectedTargetElement("FILE_NAME")))
                 {
                     ret = RenameOriginalData(parsingInfoMgr);
@@ -241,7 +241,7 @@ namespace PribeVex
         {
             Define.E_RESULT_CODE ret = ePatchResult;
 
-            if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo("01") ||
+            if (0 == InfoData.Instance.GetSelectedTargetElement("FILE_INDEX").CompareTo(Define.TOOL_TYPE) ||
                     true == Util.isProcess(InfoData.Instance.GetSelectedTargetElement("FILE_NAME")))
             {
                 // A revert that succeeds still reports the patch error.

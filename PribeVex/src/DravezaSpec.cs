@@ -124,7 +124,7 @@ namespace PribeVex
             TmpSpec += "AU";
             TmpSpec += "0000";
             TmpSpec += Info.GetSelectedTargetElement("FILE_INDEX");
-            TmpSpec += Info.PatchTargetInfos["01"].GetElement("FILE_SERIAL");
+            TmpSpec += Info.PatchTargetInfos[Define.TOOL_TYPE].GetElement("FILE_SERIAL");
             TmpSpec += Info.CatID.PadRight(10);
             TmpSpec += myIPAddress;
             TmpSpec += strYYYYMMDDhhmmss;

@@ -317,13 +317,13 @@ namespace PribeVex
                 return;
             }
 
-            // UpdateCheck returns 2 for a mandatory update and 1 for an optional one. Any other
-            // value means the installed build is current.
+            // Only a mandatory or an optional update goes on. Any other value means the installed
+            // build is current.
             int nRetVal = versionProcess.UpdateCheck();
-            if (2 == nRetVal || 1 == nRetVal)
+            if (Define.VERSION_CHECK_RESULT_ESSENTIAL_UPDATE == nRetVal || Define.VERSION_CHECK_RESULT_SELECT_UPDATE == nRetVal)
             {
                 FormSelectExecutePatch formExecute = null;
-                if (2 == nRetVal)
+                if (Define.VERSION_CHECK_RESULT_ESSENTIAL_UPDATE == nRetVal)
                 {
                     // A mandatory update ignores the dialog's DoPatch and always proceeds to
                     // download.
@@ -373,16 +373,16 @@ namespace PribeVex
         /// <param name="e"></param>
         void upgradeProcess_Changed(object sender, ProgressChangedEventArgs e)
         {
-            // ProgressPercentage carries a message code rather than a percentage. 1 announces the
-            // stage and 2 reports a finished block.
-            if (e.ProgressPercentage == 1)
+            // ProgressPercentage carries a message code rather than a percentage. STATE_AU announces
+            // the stage and STATE_DT reports a finished block.
+            if (e.ProgressPercentage == Define.STATE_AU)
             {
                 if (upgradeProcess.ToolUpdateCheck())
                     txtStateMsg.Text = "[업데이트TOOL UPDATE]";
                 else
                     txtStateMsg.Text = "[프로그램 UPDATE]";
             }
-            else if (e.ProgressPercentage == 2)
+            else if (e.ProgressPercentage == Define.STATE_DT)
             {
                 // A zero total is skipped to avoid dividing by zero, and index 0 leaves the bar
                 // untouched before the first block. Block 3 of 12 gives 3/12*100 = 25, and block 1
@@ -508,8 +508,8 @@ namespace PribeVex
                     Define.ParsingType type = parsingProcess.ParsingInfoManager.parsingType;
 
                     // The patched program (EXE_NAME) is started only for APP patches whose last
-                    // selected file type is not "01", and only if it exists in the HOME target directory.
-                    if (Define.ParsingType.PTE_APP == type && false == InfoData.Instance.LastSelectedFileType.Equals("01"))
+                    // selected file type is not the tool's own, and only if it exists in the HOME target directory.
+                    if (Define.ParsingType.PTE_APP == type && false == InfoData.Instance.LastSelectedFileType.Equals(Define.TOOL_TYPE))
                     {
                         String strBoosterPath = System.IO.Path.Combine(
                             parsingProcess.ParsingInfoManager.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME).TargetPath,
@@ -544,7 +544,7 @@ namespace PribeVex
                         txtTopMsg.Text = "[업데이트 취소]";
                         txtStateMsg.Text = "[중지]" + "\r\n" + "사용자 업데이트 취소";
                         break;
-                    case Define.E_RESULT_CODE.E_RC_P_ERROR_FIRST:
+                    case Define.E_RESULT_CODE.E_RC_P_ERROR_ORIGINAL_DIR_NOT_FOUND:
                         txtStateMsg.Text = "[중지]" + "\r\n" + "원본 파일 식별 불가" + "\n" + parsingProcess.GetResCode();
                         break;
                     case Define.E_RESULT_CODE.E_RC_P_ERROR_MAKE_BACKUP:

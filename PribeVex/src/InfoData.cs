@@ -122,7 +122,7 @@ namespace PribeVex
             // PatchTargetInfo (VarInfo.ini 정보)
             PatchTargetInfo TargetInfo = new PatchTargetInfo(FILE_INDEX //FILE_INDEX => KIS로 부터 받아옴.
                 , FILE_NAME
-                , FILE_INDEX.Equals("01") ? Properties.Settings.Default.FILE_SERIAL : DLLFuntion.GetIniValue(_TargetFileType, "FILE_SERIAL", "000000", VerInfoPath)
+                , FILE_INDEX.Equals(Define.TOOL_TYPE) ? Properties.Settings.Default.FILE_SERIAL : DLLFuntion.GetIniValue(_TargetFileType, "FILE_SERIAL", "000000", VerInfoPath)
                 , DLLFuntion.GetIniValue(_TargetFileType, "FILE_VERSION", "0000", VerInfoPath)
                 , DLLFuntion.GetIniValue(_TargetFileType, "CHECK_SERIAL", "000000", VerInfoPath)
                 , DLLFuntion.GetIniValue(_TargetFileType, "PREV_FILE_SERIAL", "000000", VerInfoPath)

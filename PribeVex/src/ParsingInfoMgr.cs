@@ -132,8 +132,8 @@ namespace PribeVex
                     }
                     if(!string.IsNullOrEmpty(p.TargetPath))
                     {
-                        p.PatchDataPath = Path.Combine(PatchDataDirPath, "HOME_UPDATE");
-                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), "tmpHOMEDirectory");
+                        p.PatchDataPath = Path.Combine(PatchDataDirPath, Define.UPDATE_HOM_DIRECTORY);
+                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_HOMBACKUP_DIRECTORY);
 
                         p.FileType = "D";                 // Directory   
                         p.eOrderType = Define.ORDER_DIRECTORY_TYPE.HOME;
@@ -164,8 +164,8 @@ namespace PribeVex
                         p.TargetPath = "";
                     }
                     if(!string.IsNullOrEmpty(p.TargetPath)) {
-                        p.PatchDataPath = Path.Combine(PatchDataDirPath, "DOCUMENTS_UPDATE");
-                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), "tmpDOCDirectory");
+                        p.PatchDataPath = Path.Combine(PatchDataDirPath, Define.UPDATE_DOC_DIRECTORY);
+                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_DOCBACKUP_DIRECTORY);
                         p.FileType = "D";                 // Directory   
                         p.eOrderType = Define.ORDER_DIRECTORY_TYPE.DOCUMENTS;
                         p.IsNew = false;               // 플래그
@@ -254,8 +254,8 @@ namespace PribeVex
 
 	                if(!string.IsNullOrEmpty(p.TargetPath)) 
                     {
-                        p.PatchDataPath = Path.Combine(PatchDataDirPath, "SYSTEM_UPDATE");
-                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), "tmpSYSDirectory");
+                        p.PatchDataPath = Path.Combine(PatchDataDirPath, Define.UPDATE_SYS_DIRECTORY);
+                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_SYSBACKUP_DIRECTORY);
                         p.FileType = "D";                 // Directory   
                         p.eOrderType = Define.ORDER_DIRECTORY_TYPE.SYSTEM;
                         p.IsNew = false;               // 플래그
@@ -280,8 +280,8 @@ namespace PribeVex
 
                         p.TargetPath = xmlReader.GetAttribute("AbsolutePath");
 
-                        p.PatchDataPath = Path.Combine(PatchDataDirPath, "ETC_UPDATE", xmlReader.GetAttribute("Position"));
-                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), "tmpETCDirectory", xmlReader.GetAttribute("Position"));
+                        p.PatchDataPath = Path.Combine(PatchDataDirPath, Define.UPDATE_ETC_DIRECTORY, xmlReader.GetAttribute("Position"));
+                        p.BackupPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_ETCBACKUP_DIRECTORY, xmlReader.GetAttribute("Position"));
                         p.FileType = xmlReader.GetAttribute("Type");                 // Directory 혹은 File
                         p.eOrderType = Define.ORDER_DIRECTORY_TYPE.ETC;
                         if (null == xmlReader.GetAttribute("IsNew") || string.Empty == xmlReader.GetAttribute("IsNew"))

@@ -178,7 +178,7 @@ namespace PribeVex
             if (this.socket.ConnectSocket() != 0)
             {
                 Util.AgentLogPrint("Err : E_RC_DL_ERROR_SOC_CONNECT");
-                this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_FIRST;
+                this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_CONNECT;
                 return;
             }
 
@@ -200,7 +200,7 @@ namespace PribeVex
                 return;
             }
 
-            ReportProgress(1);
+            ReportProgress(Define.STATE_AU);
 
             if (dravezaSpec.AU_RESCODE != "0000")
             {
@@ -230,9 +230,9 @@ namespace PribeVex
                 return;
             }
 
-            if (!InfoData.Instance.LastSelectedFileType.Equals("01") && ToolUpdateCheck())
+            if (!InfoData.Instance.LastSelectedFileType.Equals(Define.TOOL_TYPE) && ToolUpdateCheck())
             {
-                MessageBox.Show(null, String.Format("현 TMS 버전보다 상위 버전의 TMS를 식별하였습니다.{0}TMS 패치를 수행한 후 패치 요청을 처리합니다.{0}현재 TMS 버전 : {1}{0}신규 TMS 버전 : {2}", Environment.NewLine, InfoData.Instance.PatchTargetInfos["01"].GetElement("FILE_SERIAL"), dravezaSpec.AU_FILE_SERIAL), "주의", MessageBoxButtons.OK);
+                MessageBox.Show(null, String.Format("현 TMS 버전보다 상위 버전의 TMS를 식별하였습니다.{0}TMS 패치를 수행한 후 패치 요청을 처리합니다.{0}현재 TMS 버전 : {1}{0}신규 TMS 버전 : {2}", Environment.NewLine, InfoData.Instance.PatchTargetInfos[Define.TOOL_TYPE].GetElement("FILE_SERIAL"), dravezaSpec.AU_FILE_SERIAL), "주의", MessageBoxButtons.OK);
                 InfoData.Instance.SetArgs(true);
                 InfoData.Instance.LastSelectedFileType = dravezaSpec.AU_FILE_TYPE;
             }
@@ -345,7 +345,7 @@ namespace PribeVex
                     else
                     {
                         dravezaSpec.blockIndex++;
-                        ReportProgress(2);
+                        ReportProgress(Define.STATE_DT);
                     }
                 }
                 else
@@ -386,7 +386,7 @@ namespace PribeVex
 
         public bool ToolUpdateCheck()
         {
-            if (dravezaSpec.AU_FILE_TYPE == "01")
+            if (dravezaSpec.AU_FILE_TYPE == Define.TOOL_TYPE)
             {
                 return true;
             }

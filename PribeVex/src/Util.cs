@@ -43,7 +43,7 @@ namespace PribeVex
                 foreach (FileInfo fileInfo in dir.GetFiles())
                 {
                     TimeSpan deltaTime = DateTime.Now - fileInfo.CreationTime;
-                    if (30 < deltaTime.TotalDays)
+                    if (Define.MAX_USAGE_DATES_LOG_FILE < deltaTime.TotalDays)
                     {
                         File.Delete(fileInfo.FullName);
                         delCount++;

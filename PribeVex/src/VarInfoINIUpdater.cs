@@ -21,7 +21,7 @@ namespace PribeVex
         public VarInfoINIUpdater(string PatchDataDirPath)
         {             
             this.rootPath = PatchDataDirPath;
-            this.filePath = Path.Combine(PatchDataDirPath, "HOME_UPDATE", this.filePath);
+            this.filePath = Path.Combine(PatchDataDirPath, Define.UPDATE_HOM_DIRECTORY, this.filePath);
             // 목록은 파일이 없어도 비어 있는 채로 만든다 (적용과 Dispose 가 사용).
             DefaultItemList = new Dictionary<string, string>();
 

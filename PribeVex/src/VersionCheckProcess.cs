@@ -42,8 +42,7 @@ namespace PribeVex
             if (socket.ConnectSocket() != 0)
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_CONNECT");
-                // E_RC_ID_ERROR_FIRST has the same value (-1) as E_RC_ID_ERROR_SOC_CONNECT.
-                eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_FIRST;   // Return Error Code Setting
+                eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_CONNECT;   // Return Error Code Setting
                 return;
             }
 
