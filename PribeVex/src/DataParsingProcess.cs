@@ -108,7 +108,7 @@ namespace PribeVex
 		private void parsingProcess_Concluding()
 		{
 
-			Util.AgentLogPrint(String.Format("parsingProcess_Concluding"));
+			Util.AgentLogPrint("parsingProcess_Concluding");
 
 			switch (eResCode)
 			{
@@ -167,12 +167,12 @@ namespace PribeVex
 				case Define.E_RESULT_CODE.E_RC_P_ERROR_BACKUP_DIR_MISSING_W_PATCH_DIR_OR_FILE_MISSING:
 				case Define.E_RESULT_CODE.E_RC_P_ERROR_BACKUP_DIR_MISSING_W_COPY_PATCH_TO_ORIGINAL:
 					{
-						Util.AgentLogPrint(String.Format("{0}", eResCode.ToString()));
+						Util.AgentLogPrint(eResCode.ToString());
 						break;
 					}
 				default:
 					{
-						Util.AgentLogPrint(String.Format("{0}", eResCode.ToString()));
+						Util.AgentLogPrint(eResCode.ToString());
 						break;
 					}
 			}
@@ -183,23 +183,12 @@ namespace PribeVex
 		/// </summary>
 		private void parsingProcess_RemoveTmp()
 		{
-			Util.AgentLogPrint(String.Format("parsingProcess_RemoveTmp"));
+			Util.AgentLogPrint("parsingProcess_RemoveTmp");
 
-			string TempWorkSysPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_SYSBACKUP_DIRECTORY);
-			Util.DirectoryDelete(TempWorkSysPath);
-			TempWorkSysPath.Remove(0);
-
-			string TempWorkDocPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_DOCBACKUP_DIRECTORY);
-			Util.DirectoryDelete(TempWorkDocPath);
-			TempWorkDocPath.Remove(0);
-
-			string TempWorkHomePath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_HOMBACKUP_DIRECTORY);
-			Util.DirectoryDelete(TempWorkHomePath);
-			TempWorkHomePath.Remove(0);
-
-			string TempWorkEtcPath = Path.Combine(Util.GetAppDataPath(), Define.TEMP_ETCBACKUP_DIRECTORY);
-			Util.DirectoryDelete(TempWorkEtcPath);
-			TempWorkEtcPath.Remove(0);
+			Util.DirectoryDelete(Path.Combine(Util.GetAppDataPath(), Define.TEMP_SYSBACKUP_DIRECTORY));
+			Util.DirectoryDelete(Path.Combine(Util.GetAppDataPath(), Define.TEMP_DOCBACKUP_DIRECTORY));
+			Util.DirectoryDelete(Path.Combine(Util.GetAppDataPath(), Define.TEMP_HOMBACKUP_DIRECTORY));
+			Util.DirectoryDelete(Path.Combine(Util.GetAppDataPath(), Define.TEMP_ETCBACKUP_DIRECTORY));
 		}
 
 

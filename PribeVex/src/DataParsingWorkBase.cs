@@ -130,7 +130,7 @@ namespace PribeVex
 		/// <returns></returns>
 		public bool RevertDummyFiles(String _TargetFilePath, String _PatchPath, bool _isDir)
 		{
-			Util.AgentLogPrint(String.Format("RevertDummyFiles"));
+			Util.AgentLogPrint("RevertDummyFiles");
 			bool Result = true;
 			try
 			{

@@ -119,7 +119,7 @@ namespace PribeVex
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
 
-            Util.AgentLogPrint(string.Format("DataParsingWorkForApp::Make_BackUp"));
+            Util.AgentLogPrint("DataParsingWorkForApp::Make_BackUp");
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
                 if (false == patchInfo.IsNew)
@@ -206,7 +206,7 @@ namespace PribeVex
         public override Define.E_RESULT_CODE RevertDummyData()
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            Util.AgentLogPrint(string.Format("parsingProcess_RevertDummyData"));
+            Util.AgentLogPrint("parsingProcess_RevertDummyData");
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
                 try
@@ -252,7 +252,7 @@ namespace PribeVex
             }
             else
             {
-                Util.AgentLogPrint(string.Format("parsingProcess_Rollback"));
+                Util.AgentLogPrint("parsingProcess_Rollback");
                 foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
                 {
                     if (false == patchInfo.IsNew)
@@ -335,7 +335,7 @@ namespace PribeVex
         public Define.E_RESULT_CODE RenameOriginalData(ParsingInfoMgr _ParsingInfoManager)
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            Util.AgentLogPrint(string.Format("parsingProcess_RenameOriginalData"));
+            Util.AgentLogPrint("parsingProcess_RenameOriginalData");
             foreach (PatchInfo patchInfo in _ParsingInfoManager.PatchInfoList)
             {
                 try

@@ -33,7 +33,7 @@ namespace PribeVex
         public override Define.E_RESULT_CODE DeleteDummys()
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            Util.AgentLogPrint(string.Format("parsingProcess_DeleteDummys"));
+            Util.AgentLogPrint("parsingProcess_DeleteDummys");
 
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
@@ -117,7 +117,7 @@ namespace PribeVex
         public override Define.E_RESULT_CODE Make_BackUp()
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            Util.AgentLogPrint(string.Format("DataParsingWorkForMod::Make_BackUp"));
+            Util.AgentLogPrint("DataParsingWorkForMod::Make_BackUp");
 
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
@@ -194,7 +194,7 @@ namespace PribeVex
         public override Define.E_RESULT_CODE RevertDummyData()
         {
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            Util.AgentLogPrint(string.Format("parsingProcess_RevertDummyData"));
+            Util.AgentLogPrint("parsingProcess_RevertDummyData");
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
                 try
@@ -227,7 +227,7 @@ namespace PribeVex
         public override Define.E_RESULT_CODE Rollback(Define.E_RESULT_CODE ePatchResult)
         {
             Define.E_RESULT_CODE ret = ePatchResult;
-            Util.AgentLogPrint(string.Format("parsingProcess_Rollback"));
+            Util.AgentLogPrint("parsingProcess_Rollback");
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
                 if (false == patchInfo.IsNew)

@@ -94,7 +94,6 @@ namespace PribeVex
         }
         public void PasingVersionCheckSpec(Byte[] resSpec)
         {
-            Byte[] tmpBuf = new Byte[1024];
             VC_PACKET_TYPE = Util.BytesToString(resSpec, 1, 2);
             VC_PACKET_SIZE = Util.BytesToString(resSpec, 3, 4);
             VC_FILE_TYPE = Util.BytesToString(resSpec, 7, 2);
@@ -154,7 +153,6 @@ namespace PribeVex
         }
         public Int32 MakeDataDownload(ref Byte[] reqSpec)
         {
-            InfoData Info = InfoData.Instance;
             String TmpSpec = "\x02";
             TmpSpec += "DT";
             TmpSpec += "0000";

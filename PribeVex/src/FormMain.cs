@@ -192,8 +192,7 @@ namespace PribeVex
             {
                 Util.UpdateFileRemove(strUpdateFilePath);
             }
-            if (exitAppDele != null)
-                exitAppDele = null;
+            exitAppDele = null;
             btnExit = null;
             Close();
         }
@@ -293,7 +292,7 @@ namespace PribeVex
         /// <param name="e"></param>
         void versionProcess_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            while (versionProcess.IsBusy) { Application.DoEvents(); };
+            while (versionProcess.IsBusy) { Application.DoEvents(); }
             Util.AgentLogPrint("Run : versionProcess_Completed");
 
             // There are two failure levels. A non-success result code means the exchange itself
@@ -390,7 +389,7 @@ namespace PribeVex
                 // Value above the bar's Maximum (100 by default) throws.
                 if ((upgradeProcess.GetBlockTotalCount() > 0) && DravezaSpec.Instance.blockIndex > 0)
                 {
-                    int progress = (int)(((float)DravezaSpec.Instance.blockIndex / (float)upgradeProcess.GetBlockTotalCount()) * 100);
+                    int progress = (int)((float)DravezaSpec.Instance.blockIndex / upgradeProcess.GetBlockTotalCount() * 100);
                     pgbUpdate.Value = progress;
                 }
             }
@@ -403,7 +402,7 @@ namespace PribeVex
         /// <param name="e"></param>
         void upgradeProcess_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            while (upgradeProcess.IsBusy) { Application.DoEvents(); };
+            while (upgradeProcess.IsBusy) { Application.DoEvents(); }
             Util.AgentLogPrint("Run : upgradeProcess_Completed");
 
             // Checked in order: worker result code, then authentication code "0000", then data
@@ -422,7 +421,7 @@ namespace PribeVex
                 Util.AgentLogPrint("Err : AU : " + DravezaSpec.Instance.AU_RESCODE);
                 txtStateMsg.Text = "[인증실패]" + "\r\n" +
                                     "관리자문의요망!!" + "\r\n" +
-                                    "[" + DravezaSpec.Instance.AU_RESCODE.ToString() + "]";
+                                    "[" + DravezaSpec.Instance.AU_RESCODE + "]";
                 
                 StopStep(1000);
             }
@@ -431,7 +430,7 @@ namespace PribeVex
                 Util.AgentLogPrint("Err : DT : " + DravezaSpec.Instance.DT_RESCODE);
                 txtStateMsg.Text = "[데이터수신실패]" + "\r\n" +
                                     "관리자문의요망!!" + "\r\n" +
-                                    "[" + DravezaSpec.Instance.DT_RESCODE.ToString() + "]";
+                                    "[" + DravezaSpec.Instance.DT_RESCODE + "]";
 
                 StopStep(1000);
             }
@@ -460,7 +459,7 @@ namespace PribeVex
         /// <param name="e"></param>
         void parsingProcess_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            while (parsingProcess.IsBusy) { Application.DoEvents(); };
+            while (parsingProcess.IsBusy) { Application.DoEvents(); }
             Util.AgentLogPrint("Run : parsingProcess_Completed");
 
             if (Define.E_RESULT_CODE.E_RC_SUCCESS == parsingProcess.GetResCode())

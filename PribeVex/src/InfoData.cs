@@ -112,11 +112,10 @@ namespace PribeVex
         // 인덱스에 해당하는 파일타입의 정보를 VarInfo.ini & FileList.ini 파일에서 읽어와 PatchTargetInfos에 저장한다.
         public void LoadTargetAppInfo(String _TargetFileType)
         {
-            if (_TargetFileType.Equals(String.Empty) || _TargetFileType.Equals("") || _TargetFileType.Equals("Option")) return;
-            String FILE_INDEX = String.Empty;
+            if (_TargetFileType.Equals(String.Empty) || _TargetFileType.Equals("Option")) return;
             String FILE_NAME = DLLFuntion.GetIniValue(_TargetFileType, "FILE_NAME", "", FileListPath);
 
-            FILE_INDEX = DLLFuntion.GetIniValue(_TargetFileType, "FILE_INDEX", "", FileListPath);
+            String FILE_INDEX = DLLFuntion.GetIniValue(_TargetFileType, "FILE_INDEX", "", FileListPath);
 
 
             // PatchTargetInfo (VarInfo.ini 정보)
@@ -128,7 +127,7 @@ namespace PribeVex
                 , DLLFuntion.GetIniValue(_TargetFileType, "PREV_FILE_SERIAL", "000000", VerInfoPath)
                 , DLLFuntion.GetIniValue(_TargetFileType, "PREV_FILE_VERSION", "0000", VerInfoPath));
             
-            if (FILE_INDEX.Equals(String.Empty) || FILE_INDEX.Equals("")) return;
+            if (FILE_INDEX.Equals(String.Empty)) return;
             PatchTargetInfos.Add(FILE_INDEX, TargetInfo);
         }
 
@@ -194,7 +193,7 @@ namespace PribeVex
                     // ["File_INDEX", "01"]
                     String ArgName = _subArg.Split('=')[0];
                     // ["FILE_INDEX": "a", "FILE_VERSION": "1010", "FILE_SERIAL": "151201"]
-                    String ArgVal = _subArg.Split('=')[1].Trim('"', '"');
+                    String ArgVal = _subArg.Split('=')[1].Trim('"');
                     switch (ArgName)
                     {
                         // 구조 변경에 따라 PribeVex.exe 에서 넘어오는 TargetType과 Agent 전역 변수 값을 바로 갱신하지 않고,
@@ -234,7 +233,7 @@ namespace PribeVex
             PatchTargetInfos[LastSelectedFileType].GetAllElements(out targetInfo);
             foreach (KeyValuePair<String, String> _eltElem in targetInfo)
             {
-                if (!0.Equals(EltCount) && !_eltElem.Key.Equals("TARGET_DIR_PATH"))
+                if (0 != EltCount && !_eltElem.Key.Equals("TARGET_DIR_PATH"))
                 {
                     _Args = String.Format("{0}{1}", _Args, ",");
                 }

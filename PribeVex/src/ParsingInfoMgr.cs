@@ -290,7 +290,7 @@ namespace PribeVex
                         }
                         else
                         {
-                            switch( xmlReader.GetAttribute("IsNew").ToString() ){
+                            switch( xmlReader.GetAttribute("IsNew") ){
                             case "true":
                             case "TRUE":
                             case "True":

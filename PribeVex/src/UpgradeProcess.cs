@@ -27,7 +27,6 @@ namespace PribeVex
         private byte[] fileData;
 
         public UpgradeProcess()
-            : base()
         {
             this.eResCode = Define.E_RESULT_CODE.E_RC_SUCCESS;
             this.dravezaSpec = DravezaSpec.Instance;
@@ -371,7 +370,7 @@ namespace PribeVex
                 Util.Delay(10);
             }
             this.socket.CloseSocekt();
-            Util.AgentLogPrint(String.Format("End : upgradeWorker_DoWork"));
+            Util.AgentLogPrint("End : upgradeWorker_DoWork");
         }
 
         public Define.E_RESULT_CODE GetResultCode()

@@ -141,11 +141,11 @@ namespace PribeVex
             }
             catch(System.InvalidOperationException e)
             {
-                AgentLogPrint(String.Format("isProcess occurred error [InvalidOperationException] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("isProcess occurred error [InvalidOperationException] : {0}", e.Message));
             }
             catch(System.ArgumentNullException e)
             {
-                AgentLogPrint(String.Format("isProcess occurred error [ArgumentNullException] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("isProcess occurred error [ArgumentNullException] : {0}", e.Message));
             }
             return false;
         }
@@ -192,16 +192,16 @@ namespace PribeVex
             }
             catch (System.InvalidOperationException e)
             {
-                AgentLogPrint(String.Format("isProcess occurred error [InvalidOperationException] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("isProcess occurred error [InvalidOperationException] : {0}", e.Message));
             }
             catch (System.ArgumentException e)
             {
-                AgentLogPrint(String.Format("isProcess occurred error [ArgumentException] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("isProcess occurred error [ArgumentException] : {0}", e.Message));
                 return true;    // 혹시 PID를 못찾지만 알고 있을때( Timming Issue )
             }
             catch(Exception e)
             {
-                AgentLogPrint(String.Format("isProcess occurred error [Unhandled Exception] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("isProcess occurred error [Unhandled Exception] : {0}", e.Message));
             }
 
             return false;
@@ -382,9 +382,8 @@ namespace PribeVex
             }
         }
 
-        static public void DirectoryDelete(String fileName)
+        static public void DirectoryDelete(String folderPath)
         {
-            string folderPath = fileName;
             if(System.IO.Directory.Exists(folderPath))
             {
                 DirectoryInfo dirInfo = new DirectoryInfo(folderPath);
@@ -724,7 +723,7 @@ namespace PribeVex
             }
             catch (System.ArgumentException e)
             {
-                AgentLogPrint(String.Format("KillProcessByAppPID occurred error [ArgumentException] : {0}", e.Message.ToString()));
+                AgentLogPrint(String.Format("KillProcessByAppPID occurred error [ArgumentException] : {0}", e.Message));
                 result = true;
             }
             catch (Exception ex)

@@ -33,7 +33,7 @@ namespace PribeVex
             }
 
 
-            List<string> applicationList = new List<string>();
+            List<string> applicationList;
 
             DLLFuntion.GetIniFileTypes(out applicationList, filePath);
 
@@ -65,16 +65,12 @@ namespace PribeVex
         /// <returns></returns>
         public Define.E_RESULT_CODE ApplyVarInfoUpdateDatas()
         {
-            Define.E_RESULT_CODE eRet = Define.E_RESULT_CODE.E_RC_SUCCESS;
-            
             foreach (var item in DefaultItemList)
             {
-                PatchTargetInfo target = null;
-
                 // Files.Set 기준으로 정보를 입력한다.
                 if (false == InfoData.Instance.PatchTargetInfos.ContainsKey(item.Key))
                 {
-                    target = new PatchTargetInfo();
+                    PatchTargetInfo target = new PatchTargetInfo();
                     InfoData.Instance.PatchTargetInfos.Add(item.Key, target);
                     target.SetElement("FILE_INDEX", item.Key);
                     target.SetElement("FILE_NAME", item.Value);
@@ -84,16 +80,12 @@ namespace PribeVex
                     target.SetElement("PREV_FILE_SERIAL", "000000");
                     target.SetElement("PREV_FILE_VERSION", "0000");
                 }
-                else
-                {
-                    target = InfoData.Instance.PatchTargetInfos[item.Key];
-                }                
             }
 
             InfoData.Instance.SaveOptionSet();
             InfoData.Instance.SaveFilesSet("");            
 
-            return eRet;
+            return Define.E_RESULT_CODE.E_RC_SUCCESS;
         } 
   
 

@@ -161,7 +161,6 @@ namespace PribeVex
                     {
                         pbAlert.Visible = true;
                         lb_ForApp.Visible = true;
-                        Define.ParsingType curmode = parsingInfoMgr.parsingType;
 
                         lb_CloseWait.Visible = false;
                         lb_RequestDo.Visible = true;
