@@ -126,7 +126,7 @@ namespace PribeVex.Tests
             byte[] answer = Enumerable.Repeat((byte)' ', 8329).ToArray();
             System.Text.Encoding.ASCII.GetBytes("\u0002DT8327020000").CopyTo(answer, 0);
             System.Text.Encoding.ASCII.GetBytes("000001\0\012").CopyTo(answer, 45);
-            DravezaSpec.Instance.PasingDataDownload(answer);
+            DravezaSpec.Instance.ParsingDataDownload(answer);
             Assert.Equal(new[] { 1, 12 }, new[] { DravezaSpec.Instance.DT_BLOCK_INDEX, DravezaSpec.Instance.DT_BLOCK_SIZE });
         }
 

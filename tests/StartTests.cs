@@ -129,8 +129,8 @@ namespace PribeVex.Tests
             Assert.Equal(new[] { "000123", "0000" }, new[] { Agent.Ini("02", "FILE_SERIAL"), Agent.Ini("02", "FILE_VERSION") });
             Assert.True(info.ApplyArgsToVarInfo("FILE_INDEX=\"02\",TARGET_DIR_PATH=\"/tmp/mods\""));
             Assert.Equal("/tmp/mods", info.GetSelectedTargetElement("TARGET_DIR_PATH"));
-            Assert.DoesNotContain("TARGET_DIR_PATH", info.MakeAgrsByVarInfo());
-            Assert.Contains("FILE_SERIAL=\"000123\"", info.MakeAgrsByVarInfo());
+            Assert.DoesNotContain("TARGET_DIR_PATH", info.MakeArgsByVarInfo());
+            Assert.Contains("FILE_SERIAL=\"000123\"", info.MakeArgsByVarInfo());
 
             // Saving writes the chosen target's section only.
             Assert.Equal("999999", Agent.Ini("01", "FILE_SERIAL"));

@@ -98,18 +98,18 @@ namespace PribeVex
 			{
 				if (File.Exists(sourcePath) && File.Exists(comparePath))
 				{
-					FileInfo compareInfo = new FileInfo(sourcePath);
+					FileInfo sourceFileInfo = new FileInfo(sourcePath);
 					FileInfo patchFileInfo = new FileInfo(comparePath);
 
 					// Names are compared without case, as Windows finds the file by name: a
 					// case-only difference still sets the original aside.
-					if ( String.Compare(patchFileInfo.Name, compareInfo.Name, true) == 0 )
+					if ( String.Compare(patchFileInfo.Name, sourceFileInfo.Name, true) == 0 )
 					{
-						String tempDummyFileName = Define.RENAME_TAG + compareInfo.Name;
+						String tempDummyFileName = Define.RENAME_TAG + sourceFileInfo.Name;
 						// A leftover dummy from an earlier run is removed first because File.Move
 						// throws when the destination exists.
-						File.Delete(Path.Combine(compareInfo.Directory.FullName, tempDummyFileName));
-						File.Move(compareInfo.FullName, Path.Combine(compareInfo.Directory.FullName, tempDummyFileName));
+						File.Delete(Path.Combine(sourceFileInfo.Directory.FullName, tempDummyFileName));
+						File.Move(sourceFileInfo.FullName, Path.Combine(sourceFileInfo.Directory.FullName, tempDummyFileName));
 						result = true;
 					}
 				}
@@ -137,9 +137,9 @@ namespace PribeVex
 				if (_isDir)
 				{
 					DirectoryInfo TargetInfo = new DirectoryInfo(_TargetFilePath);
-					DirectoryInfo PatchInfo = new DirectoryInfo(_PatchPath);
+					DirectoryInfo PatchRootInfo = new DirectoryInfo(_PatchPath);
 
-					foreach (DirectoryInfo PatchDirInfo in PatchInfo.GetDirectories())
+					foreach (DirectoryInfo PatchDirInfo in PatchRootInfo.GetDirectories())
 					{
 						DirectoryInfo[] findInfo = TargetInfo.GetDirectories(PatchDirInfo.Name);
 						// Assumes every patch subdirectory has a match in the target; a missing
@@ -151,7 +151,7 @@ namespace PribeVex
 
 					if (Result)
 					{
-						foreach (FileInfo PatchFileInfo in PatchInfo.GetFiles("*.*"))
+						foreach (FileInfo PatchFileInfo in PatchRootInfo.GetFiles("*.*"))
 						{
 							FileInfo[] findFileInfo = TargetInfo.GetFiles(PatchFileInfo.Name);
 							foreach (FileInfo info in findFileInfo)
@@ -233,9 +233,9 @@ namespace PribeVex
 				}
 				else
 				{
-					FileInfo comparePathFileInfo = new FileInfo(_FilePath);
-					String dummyFileName = Define.RENAME_TAG + comparePathFileInfo.Name;
-					FileInfo[] dummyFileInfoList = comparePathFileInfo.Directory.GetFiles(dummyFileName);
+					FileInfo targetFileInfo = new FileInfo(_FilePath);
+					String dummyFileName = Define.RENAME_TAG + targetFileInfo.Name;
+					FileInfo[] dummyFileInfoList = targetFileInfo.Directory.GetFiles(dummyFileName);
 
 					foreach (FileInfo dummyFileInfo in dummyFileInfoList)
 					{

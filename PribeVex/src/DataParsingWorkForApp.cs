@@ -56,21 +56,21 @@ namespace PribeVex
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
-                bool bDatail = false;
+                bool bExists = false;
                 if (0 == patchInfo.FileType.CompareTo("D"))
                 {
                     // in case of Directory
-                    bDatail = Directory.Exists(patchInfo.PatchDataPath);
+                    bExists = Directory.Exists(patchInfo.PatchDataPath);
                 }
                 else if (0 == patchInfo.FileType.CompareTo("F"))
                 {
                     // In case of File
-                    bDatail = File.Exists(patchInfo.PatchDataPath);
+                    bExists = File.Exists(patchInfo.PatchDataPath);
                 }
 
                 // A missing source is allowed only for an entry marked IsNew. For any other entry,
                 // it ends the whole patch.
-                if (false == bDatail && false == patchInfo.IsNew)
+                if (false == bExists && false == patchInfo.IsNew)
                 {
                     nStopedIndex = parsingInfoMgr.PatchInfoList.IndexOf(patchInfo);
                     Util.AgentLogPrint(string.Format("E_RC_P_ERROR_PATCH_DIR_OR_FILE_MISSING : {0}", patchInfo.PatchDataPath));
@@ -124,23 +124,23 @@ namespace PribeVex
             {
                 if (false == patchInfo.IsNew)
                 {
-                    bool bDatail = false;
+                    bool bExists = false;
 
                     if (0 == patchInfo.FileType.CompareTo("D"))
                     {
                         // in case of Directory
-                        bDatail = Directory.Exists(patchInfo.TargetPath);
+                        bExists = Directory.Exists(patchInfo.TargetPath);
                     }
                     else if (0 == patchInfo.FileType.CompareTo("F"))
                     {
                         // In case of File
-                        bDatail = File.Exists(patchInfo.TargetPath);
+                        bExists = File.Exists(patchInfo.TargetPath);
                     }
 
                     // A missing original directory is created empty and gets no backup. A missing
                     // original file is skipped with no error, so Rollback later finds no backup
                     // for it.
-                    if (false == bDatail)
+                    if (false == bExists)
                     {
                         if (0 == patchInfo.FileType.CompareTo("D"))
                         {
@@ -257,20 +257,20 @@ namespace PribeVex
                 {
                     if (false == patchInfo.IsNew)
                     {
-                        bool bDatail = false;
+                        bool bExists = false;
 
                         if (0 == patchInfo.FileType.CompareTo("D"))
                         {
                             // in case of Directory
-                            bDatail = Directory.Exists(patchInfo.BackupPath);
+                            bExists = Directory.Exists(patchInfo.BackupPath);
                         }
                         else if (0 == patchInfo.FileType.CompareTo("F"))
                         {
                             // In case of File
-                            bDatail = File.Exists(patchInfo.BackupPath);
+                            bExists = File.Exists(patchInfo.BackupPath);
                         }
 
-                        if (false == bDatail)
+                        if (false == bExists)
                         {
                             // ret starts as the patch error, so a full restore still reports it,
                             // and a missing backup turns it into the matching rollback code. A

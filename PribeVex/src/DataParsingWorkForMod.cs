@@ -68,19 +68,19 @@ namespace PribeVex
             Define.E_RESULT_CODE ret = Define.E_RESULT_CODE.E_RC_SUCCESS;
             foreach (PatchInfo patchInfo in parsingInfoMgr.PatchInfoList)
             {
-                bool bDatail = false;
+                bool bExists = false;
                 if (0 == patchInfo.FileType.CompareTo("D"))
                 {
                     // in case of Directory
-                    bDatail = Directory.Exists(patchInfo.PatchDataPath);
+                    bExists = Directory.Exists(patchInfo.PatchDataPath);
                 }
                 else if (0 == patchInfo.FileType.CompareTo("F"))
                 {
                     // In case of File
-                    bDatail = File.Exists(patchInfo.PatchDataPath);
+                    bExists = File.Exists(patchInfo.PatchDataPath);
                 }
 
-                if (false == bDatail && false == patchInfo.IsNew)
+                if (false == bExists && false == patchInfo.IsNew)
                 {
                     nStopedIndex = parsingInfoMgr.PatchInfoList.IndexOf(patchInfo);
                     Util.AgentLogPrint(string.Format("E_RC_P_ERROR_PATCH_DIR_OR_FILE_MISSING : {0}", patchInfo.PatchDataPath));
@@ -123,20 +123,20 @@ namespace PribeVex
             {
                 if (false == patchInfo.IsNew)
                 {
-                    bool bDatail = false;
+                    bool bExists = false;
 
                     if (0 == patchInfo.FileType.CompareTo("D"))
                     {
                         // in case of Directory
-                        bDatail = Directory.Exists(patchInfo.TargetPath);
+                        bExists = Directory.Exists(patchInfo.TargetPath);
                     }
                     else if (0 == patchInfo.FileType.CompareTo("F"))
                     {
                         // In case of File
-                        bDatail = File.Exists(patchInfo.TargetPath);
+                        bExists = File.Exists(patchInfo.TargetPath);
                     }
 
-                    if (false == bDatail)
+                    if (false == bExists)
                     {
                         // nStopedIndex is written here even though the step does not fail, so
                         // after a success it can still point at this entry.
@@ -232,23 +232,23 @@ namespace PribeVex
             {
                 if (false == patchInfo.IsNew)
                 {
-                    bool bDatail = false;
+                    bool bExists = false;
 
                     if (0 == patchInfo.FileType.CompareTo("D"))
                     {
                         // in case of Directory
-                        bDatail = Directory.Exists(patchInfo.BackupPath);
+                        bExists = Directory.Exists(patchInfo.BackupPath);
                     }
                     else if (0 == patchInfo.FileType.CompareTo("F"))
                     {
                         // In case of File
-                        bDatail = File.Exists(patchInfo.BackupPath);
+                        bExists = File.Exists(patchInfo.BackupPath);
                     }
 
                     // ret starts as the patch error, so a full restore still reports it, and a
                     // missing backup or failed restore turns it into the matching rollback code.
                     // The final code reflects the last failing entry.
-                    if (false == bDatail)
+                    if (false == bExists)
                     {
                         if (ret == Define.E_RESULT_CODE.E_RC_P_ERROR_COPY_PATCH_TO_ORIGINAL)
                         {

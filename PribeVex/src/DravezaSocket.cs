@@ -78,7 +78,7 @@ namespace PribeVex
             }
         }
 
-        public void CloseSocekt()
+        public void CloseSocket()
         {
             if (client != null)
             {

@@ -56,7 +56,7 @@ namespace PribeVex
         public String DT_FILE_HASH;
         public Int32 DT_BLOCK_INDEX;
         public Int32 DT_BLOCK_SIZE;
-        public Byte[] DT_BOCK_DATA;
+        public Byte[] DT_BLOCK_DATA;
         public String DT_FILLER;
 
         public Int32 blockIndex;
@@ -92,7 +92,7 @@ namespace PribeVex
 
             return TmpSpec.Length + 2;
         }
-        public void PasingVersionCheckSpec(Byte[] resSpec)
+        public void ParsingVersionCheckSpec(Byte[] resSpec)
         {
             VC_PACKET_TYPE = Util.BytesToString(resSpec, 1, 2);
             VC_PACKET_SIZE = Util.BytesToString(resSpec, 3, 4);
@@ -141,7 +141,7 @@ namespace PribeVex
 
             return TmpSpec.Length + 2;
         }
-        public void PasingCertificationCheck(Byte[] resSpec)
+        public void ParsingCertificationCheck(Byte[] resSpec)
         {
             AU_PACKET_TYPE = Util.BytesToString(resSpec, 1, 2);
             AU_PACKET_SIZE = Util.BytesToString(resSpec, 3, 4);
@@ -171,7 +171,7 @@ namespace PribeVex
 
             return TmpSpec.Length + 2;
         }
-        public void PasingDataDownload(Byte[] resSpec)
+        public void ParsingDataDownload(Byte[] resSpec)
         {
             DT_PACKET_TYPE = Util.BytesToString(resSpec, 1, 2);
             DT_PACKET_SIZE = Util.BytesToString(resSpec, 3, 4);
@@ -180,7 +180,7 @@ namespace PribeVex
             DT_FILE_HASH = Util.BytesToString(resSpec, 13, 32);
             DT_BLOCK_INDEX = Util.BytesToInt(resSpec, 45, 6);
             DT_BLOCK_SIZE = Util.BytesToInt(resSpec, 51, 4);
-            DT_BOCK_DATA = Util.BytesSplit(resSpec, 55, 8192);
+            DT_BLOCK_DATA = Util.BytesSplit(resSpec, 55, 8192);
             DT_FILLER = Util.BytesToString(resSpec, 8247, 80);
         }
     }

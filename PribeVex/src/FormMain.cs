@@ -510,15 +510,15 @@ namespace PribeVex
                     // selected file type is not the tool's own, and only if it exists in the HOME target directory.
                     if (Define.ParsingType.PTE_APP == type && false == InfoData.Instance.LastSelectedFileType.Equals(Define.TOOL_TYPE))
                     {
-                        String strBoosterPath = System.IO.Path.Combine(
+                        String strExePath = System.IO.Path.Combine(
                             parsingProcess.ParsingInfoManager.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME).TargetPath,
                             parsingProcess.ParsingInfoManager.GetExeFileName());
-                        if (File.Exists(strBoosterPath))
+                        if (File.Exists(strExePath))
                         {
                             System.Diagnostics.Process p = new System.Diagnostics.Process();
                             p.StartInfo = new System.Diagnostics.ProcessStartInfo()
                             {
-                                FileName = strBoosterPath,
+                                FileName = strExePath,
                                 UseShellExecute = false,
                                 Verb = "runas"
                             };

@@ -225,7 +225,7 @@ namespace PribeVex
             }
             return isSucceed;
         }
-        public String MakeAgrsByVarInfo() // TargetFilePath 제외.
+        public String MakeArgsByVarInfo() // TargetFilePath 제외.
         {
             String _Args = "";
             int EltCount = 0;
@@ -254,7 +254,7 @@ namespace PribeVex
                 // Agent 구동인자 파람에 사용.
                 String[] args = Environment.GetCommandLineArgs();
                 if (1 < args.Length) Args = args[1]; // Update_DravezaAgent FILE_INDEX%%SERIAL%%VERSION%%TARGET_DIR_PATH / 프로세스 시작에 대한 설명서에 의한
-                else Args = this.MakeAgrsByVarInfo();
+                else Args = this.MakeArgsByVarInfo();
             }
         }
     }

@@ -55,7 +55,7 @@ namespace PribeVex
             return Define.E_RESULT_CODE.E_RC_SUCCESS;
         }
 
-        private Define.E_RESULT_CODE RecivceData_AU()
+        private Define.E_RESULT_CODE ReceiveData_AU()
         {
             resSpecLen = this.socket.ReadData(ref this.resSpec);
             if (resSpecLen.Equals(0))
@@ -71,7 +71,7 @@ namespace PribeVex
 
             Util.AgentLogPrint(String.Format("READDATA : [{0}]", Util.BytesToString(resSpec, 0, resSpec.Length)));
 
-            this.dravezaSpec.PasingCertificationCheck(this.resSpec);
+            this.dravezaSpec.ParsingCertificationCheck(this.resSpec);
 
             if (!dravezaSpec.AU_PACKET_TYPE.Equals("AU"))
             {
@@ -95,7 +95,7 @@ namespace PribeVex
             return Define.E_RESULT_CODE.E_RC_SUCCESS;
         }
 
-        private Define.E_RESULT_CODE RecivceData_DT()
+        private Define.E_RESULT_CODE ReceiveData_DT()
         {
             resSpecLen = this.socket.ReadData(ref this.resSpec);
             if (resSpecLen.Equals(0))
@@ -109,7 +109,7 @@ namespace PribeVex
                 return Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_READDATA;
             }
 
-            this.dravezaSpec.PasingDataDownload(this.resSpec);
+            this.dravezaSpec.ParsingDataDownload(this.resSpec);
 
             if (!dravezaSpec.DT_PACKET_TYPE.Equals("DT"))
             {
@@ -146,7 +146,7 @@ namespace PribeVex
 
                     if (resSpecLen.Equals(packetSize + 2))
                     {
-                        this.dravezaSpec.PasingDataDownload(this.resSpec);
+                        this.dravezaSpec.ParsingDataDownload(this.resSpec);
                     }
                     else
                     {
@@ -188,14 +188,14 @@ namespace PribeVex
             this.eResCode = SendData();
             if (this.eResCode != Define.E_RESULT_CODE.E_RC_SUCCESS)
             {
-                this.socket.CloseSocekt();
+                this.socket.CloseSocket();
                 return;
             }
 
-            this.eResCode = RecivceData_AU();
+            this.eResCode = ReceiveData_AU();
             if (this.eResCode != Define.E_RESULT_CODE.E_RC_SUCCESS)
             {
-                this.socket.CloseSocekt();
+                this.socket.CloseSocket();
                 return;
             }
 
@@ -204,7 +204,7 @@ namespace PribeVex
             if (dravezaSpec.AU_RESCODE != "0000")
             {
                 Util.AgentLogPrint(String.Format("Err : ReportProgress - Result : {0}", dravezaSpec.AU_RESCODE));
-                this.socket.CloseSocekt();
+                this.socket.CloseSocket();
                 return;
             }
 
@@ -217,7 +217,7 @@ namespace PribeVex
             {
                 Util.AgentLogPrint("Err : E_RC_DL_ERROR_SOC_READDATA_NULL");
                 this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_READDATA_NULL;
-                this.socket.CloseSocekt();
+                this.socket.CloseSocket();
                 return;
             }
 
@@ -225,7 +225,7 @@ namespace PribeVex
             {
                 Util.AgentLogPrint("Err : E_RC_DL_ERROR_SOC_WRONG_PACKET_SIZE");
                 this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_WRONG_PACKET_SIZE;
-                this.socket.CloseSocekt();
+                this.socket.CloseSocket();
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace PribeVex
                     break;
                 }
 
-                this.eResCode = RecivceData_DT();
+                this.eResCode = ReceiveData_DT();
                 if (this.eResCode.Equals(Define.E_RESULT_CODE.E_RC_SUCCESS))
                 {
                     blockRetryCount = 0;
@@ -263,9 +263,9 @@ namespace PribeVex
                         break;
                     }
 
-                    if (dravezaSpec.DT_BOCK_DATA == null
+                    if (dravezaSpec.DT_BLOCK_DATA == null
                         || dravezaSpec.DT_BLOCK_SIZE < 0
-                        || dravezaSpec.DT_BLOCK_SIZE > dravezaSpec.DT_BOCK_DATA.Length
+                        || dravezaSpec.DT_BLOCK_SIZE > dravezaSpec.DT_BLOCK_DATA.Length
                         || dravezaSpec.DT_BLOCK_SIZE > fileData.Length - blockTotalSize)
                     {
                         Util.AgentLogPrint("Err : E_RC_DL_ERROR_SOC_WRONG_PACKET_SIZE");
@@ -274,7 +274,7 @@ namespace PribeVex
                     }
 
                     // Memory에 블럭 단위 데이터 Merging
-                    Buffer.BlockCopy(dravezaSpec.DT_BOCK_DATA, 0, fileData, blockTotalSize, dravezaSpec.DT_BLOCK_SIZE);
+                    Buffer.BlockCopy(dravezaSpec.DT_BLOCK_DATA, 0, fileData, blockTotalSize, dravezaSpec.DT_BLOCK_SIZE);
 
                     blockTotalSize += dravezaSpec.DT_BLOCK_SIZE;
 
@@ -299,7 +299,7 @@ namespace PribeVex
                             break;
                         }
 
-                        this.eResCode = RecivceData_DT();
+                        this.eResCode = ReceiveData_DT();
                         if (this.eResCode != Define.E_RESULT_CODE.E_RC_SUCCESS)
                         {
                             Util.AgentLogPrint("Err : RecivceData Fail");
@@ -308,14 +308,14 @@ namespace PribeVex
 
                         if (!dravezaSpec.DT_RESCODE.Equals("DT00"))
                         {
-                            Util.AgentLogPrint("Err : PasingDataDownload Fail");
+                            Util.AgentLogPrint("Err : ParsingDataDownload Fail");
                             this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_READDATA;
                             break;
                         }
 
                         // MD5 체크는 여기서 수행!
-                        string mdfivalue = DLLFuntion.TMS_MD5("MD5KEY_XXX", 10, fileData, blockTotalSize);
-                        if (this.hashData != mdfivalue)
+                        string md5Value = DLLFuntion.TMS_MD5("MD5KEY_XXX", 10, fileData, blockTotalSize);
+                        if (this.hashData != md5Value)
                         {
                             Util.AgentLogPrint("Err : E_RC_DL_ERROR_SOC_FILEHASH");
 
@@ -369,7 +369,7 @@ namespace PribeVex
                 }
                 Util.Delay(10);
             }
-            this.socket.CloseSocekt();
+            this.socket.CloseSocket();
             Util.AgentLogPrint("End : upgradeWorker_DoWork");
         }
 

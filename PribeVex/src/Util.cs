@@ -242,7 +242,7 @@ namespace PribeVex
 
         static public int BytesToInt(byte[] bytData, int index, int count)
         {
-            String DT_STR;  // 0원복
+            String strValue;  // 0원복
             int intValue;
             byte[] bytesToGet = new byte[count];
 
@@ -252,11 +252,11 @@ namespace PribeVex
             }
 
             Buffer.BlockCopy(bytData, index, bytesToGet, 0, count);
-            DT_STR = System.Text.Encoding.Default.GetString(bytesToGet).Trim((char)0).Trim();
+            strValue = System.Text.Encoding.Default.GetString(bytesToGet).Trim((char)0).Trim();
 
-            if (DT_STR.Length > 0)
+            if (strValue.Length > 0)
             {
-                intValue = Convert.ToInt32(DT_STR);
+                intValue = Convert.ToInt32(strValue);
             }
             else
             {

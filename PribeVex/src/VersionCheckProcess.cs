@@ -46,12 +46,12 @@ namespace PribeVex
                 return;
             }
 
-            //3. Socekt Send Packet Spec
+            //3. Socket Send Packet Spec
             if (socket.SendData(reqSpec, reqSpecLen) != 0)
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_SENDDATA");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_SENDDATA;
-                socket.CloseSocekt();
+                socket.CloseSocket();
                 return;
             }
 
@@ -63,19 +63,19 @@ namespace PribeVex
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_TIMEOUT");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_TIMEOUT;
-                socket.CloseSocekt();
+                socket.CloseSocket();
                 return;
             }
             if (resSpecLen < 0)
             {
                 Util.AgentLogPrint("Err : E_RC_ID_ERROR_SOC_READDATA");
                 eResCode = Define.E_RESULT_CODE.E_RC_ID_ERROR_SOC_READDATA;
-                socket.CloseSocekt();
+                socket.CloseSocket();
                 return;
             }
 
             // The socket is closed once the reply is fully received, before the CRC is checked.
-            socket.CloseSocekt();
+            socket.CloseSocket();
 
             // 5. CRC Check
             if (!Util.CrcCheck(resSpec, resSpecLen))
@@ -87,7 +87,7 @@ namespace PribeVex
             Util.AgentLogPrint("READDATA : [" + Util.BytesToString(resSpec, 0, resSpec.Length) + "]");
             // Parsing runs only after the CRC passes. UpdateCheck reads the VC_ fields this fills,
             // so it depends on this step having succeeded.
-            dravezaSpec.PasingVersionCheckSpec(resSpec);
+            dravezaSpec.ParsingVersionCheckSpec(resSpec);
             eResCode = Define.E_RESULT_CODE.E_RC_SUCCESS;
             Util.AgentLogPrint("End : versionCheck_DoWork");
         }

@@ -39,25 +39,25 @@ namespace PribeVex
         {
             ltbApps.Items.Clear();
 
-            List<string> appnamelist = new List<string>();
+            List<string> pidList = new List<string>();
             List<string> modulelist = new List<string>();
 
             PatchInfo pItem = parsingInfoMgr.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME);
 
-            // Both calls add to the same appnamelist: first by folder path, then by the folder's
+            // Both calls add to the same pidList: first by folder path, then by the folder's
             // modules.
-            Util.GetKillPIDByDirPath(pItem.PatchDataPath, ref appnamelist);
+            Util.GetKillPIDByDirPath(pItem.PatchDataPath, ref pidList);
             Util.GetModuleList(pItem.PatchDataPath, ref modulelist, true);
-            Util.GetKillPIDByMod(ref modulelist, ref appnamelist);
+            Util.GetKillPIDByMod(ref modulelist, ref pidList);
 
-            if (0 < appnamelist.Count)
+            if (0 < pidList.Count)
             {
-                foreach (string app in appnamelist)
+                foreach (string pid in pidList)
                 {
-                    ltbApps.Items.Add(app);
+                    ltbApps.Items.Add(pid);
                 }
 
-                if (Util.KillProcessByAppPID(ref appnamelist))
+                if (Util.KillProcessByAppPID(ref pidList))
                 {
                     // Set before Close so IsReadyToWork gives true once the dialog is gone.
                     workStep = WorkStep.WSE_READY_TO_WORK;
@@ -83,17 +83,17 @@ namespace PribeVex
         {
             ltbApps.Items.Clear();
 
-            List<string> appnamelist = new List<string>();
+            List<string> pidList = new List<string>();
             List<string> modulelist = new List<string>();
 
             Util.GetModuleList(parsingInfoMgr.GetPatchInfoByDirType(Define.ORDER_DIRECTORY_TYPE.HOME).PatchDataPath, ref modulelist, true);
-            Util.GetKillPIDByMod(ref modulelist, ref appnamelist);
+            Util.GetKillPIDByMod(ref modulelist, ref pidList);
 
-            if (0 < appnamelist.Count)
+            if (0 < pidList.Count)
             {
-                foreach (string app in appnamelist)
+                foreach (string pid in pidList)
                 {
-                    ltbApps.Items.Add(app);
+                    ltbApps.Items.Add(pid);
                 }
                 GUISet(WorkStep.WSE_ALERT_CANT_WORK);
             }
@@ -225,13 +225,13 @@ namespace PribeVex
         /// Redraws the resource image into pbLoading's own bitmap at an absolute angle about its
         /// centre. The clear first keeps earlier frames from showing through.
         /// </summary>
-        private void rotateLoadingImage(Image hands, float angle)
+        private void rotateLoadingImage(Image image, float angle)
         {
-            Graphics g = Graphics.FromImage(hands);
+            Graphics g = Graphics.FromImage(image);
 
             System.Drawing.Drawing2D.Matrix mtx = new System.Drawing.Drawing2D.Matrix();
 
-            Point p = new Point(hands.Width / 2, hands.Height / 2);
+            Point p = new Point(image.Width / 2, image.Height / 2);
 
             mtx.RotateAt(angle, p);
             g.Transform = mtx;
