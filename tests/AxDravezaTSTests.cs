@@ -6,8 +6,8 @@ using Xunit;
 namespace PribeVex.Tests
 {
     /// <summary>
-    /// Job 14: the wrapper relays the control's events with itself as sender and refuses calls
-    /// before the control exists. (Mono's AxHost cannot create the ActiveX window itself.)
+    /// The wrapper relays the control's events with itself as sender and refuses calls before
+    /// the control exists. (Mono's AxHost cannot create the ActiveX window itself.)
     /// </summary>
     public class AxDravezaTSTests
     {

@@ -10,8 +10,8 @@ using Xunit;
 namespace PribeVex.Tests
 {
     /// <summary>
-    /// Jobs 3, 4 and 11: the version check, the download and the exit button, against the TMS
-    /// stand-in; and the error paths they rest on.
+    /// The version check, the download and the exit button, against the TMS stand-in; and the
+    /// error paths they rest on.
     /// </summary>
     public class DownloadTests
     {

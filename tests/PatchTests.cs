@@ -9,8 +9,8 @@ using Xunit;
 namespace PribeVex.Tests
 {
     /// <summary>
-    /// Jobs 5 to 10 and 13: applying a package, through DataParsingProcess, the work classes and
-    /// FormMain, and the booter; and the rules they rest on.
+    /// Applying a package, through DataParsingProcess, the work classes and FormMain, and the
+    /// booter; and the rules they rest on.
     /// </summary>
     public class PatchTests
     {

@@ -7,8 +7,8 @@ using Xunit;
 namespace PribeVex.Tests
 {
     /// <summary>
-    /// Jobs 1, 2 and 12: the start, the choice of the target and the log; and the InfoData rules
-    /// that the targets rest on.
+    /// The start, the choice of the target and the log; and the InfoData rules that the targets
+    /// rest on.
     /// </summary>
     public class StartTests
     {
