@@ -308,7 +308,7 @@ namespace PribeVex
 
                         if (!dravezaSpec.DT_RESCODE.Equals("DT00"))
                         {
-                            Util.AgentLogPrint("Err : ParsingDataDownload Fail");
+                            Util.AgentLogPrint("Err : PasingDataDownload Fail");
                             this.eResCode = Define.E_RESULT_CODE.E_RC_DL_ERROR_SOC_READDATA;
                             break;
                         }
